@@ -1,0 +1,925 @@
+using DwrUtility;
+using DwrRestSharp;
+using RestSharp;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.IO;
+using Tool.Common;
+using Tool.Models;
+using Tool.Parse;
+using Tool.DataAccess;
+using HtmlAgilityPack;
+using System.Security.Cryptography;
+
+namespace Tool.Handler
+{
+    internal class Pah
+    {
+        private static readonly DtDa Da = new DtDa();
+
+        private static readonly DmDa DaMapper = new DmDa();
+
+        #region 公共方法
+
+        internal static void A(
+             List<string> urls,
+             Action<D22> report,
+             int d,
+             Dym dym
+            )
+        {
+            #region 获取待爬取Url集合
+            Obe.Msg(report, Fj.On);
+
+            var urlTemps = new List<string>();
+            urlTemps.AddRange(urls);
+
+            var storyLists = Da
+                .GetList<D60>();
+            var urlLists = urlTemps.Except(
+                storyLists,
+                p => p.ToLower(),
+                p => p.ObjectUrl.ToLower()
+                )
+                .ToList();
+
+            var allUrlLists = new List<D60>();
+            urlLists
+                .ForEach(u =>
+                {
+                    u = u.B(out var realUrl);
+                    var model = AddUrl(u, realUrl, d);
+                    allUrlLists.Add(model);
+                });
+            #endregion
+
+            #region 初始化数据
+            Rd(dym, report, allUrlLists);
+            #endregion
+
+            #region 循环抓取对象
+            do
+            {
+                if (Cte.IsCancel(dym))
+                {
+                    break;
+                }
+            } while (Handler(report, dym));
+            #endregion
+        }
+
+        public static string d(string encryptedText)
+        {
+            var cipherBytes = Convert.FromBase64String(encryptedText);
+            string plainText;
+            using (var aes = Aes.Create())
+            {
+                aes.Key = Encoding.UTF8.GetBytes("1234567890123456");
+                aes.IV = Encoding.UTF8.GetBytes("1234567890123456");
+                var decryptor = aes.CreateDecryptor(aes.Key, aes.IV);
+                byte[] plainBytes;
+                using (var stream = new MemoryStream())
+                {
+                    using (var cryptoStream = new CryptoStream(
+                        stream, decryptor, CryptoStreamMode.Write))
+                    {
+                        cryptoStream.Write(cipherBytes, 0, cipherBytes.Length);
+                    }
+                    plainBytes = stream.ToArray();
+                }
+                plainText = Encoding.UTF8.GetString(plainBytes);
+            }
+            return plainText;
+        }
+
+        #endregion
+
+        #region 辅助方法
+
+        /// <summary>
+        /// 初始化数据
+        /// </summary>
+        /// <param name="dym"></param>
+        /// <param name="report"></param>
+        /// <param name="allUrlLists"></param>
+        private static void Rd(Dym dym
+            , Action<D22> report
+            , List<D60> allUrlLists)
+        {
+            var k = 1;
+            #region 获取状态数据
+            if (dym.Dls == null)
+            {
+                Obe.Msg(report, Tz.Zt, k++);
+
+                var storyLists = Da
+                    .GetList<D60>();
+
+                Obe.Msg(report, Tz.Zt, k++);
+                dym.Dls = storyLists.ToDict(
+                    p => Aog.D(Obe.ToLus(p.ObjectUrl)),
+                    p => p,
+                    true,
+                    null);
+            }
+            else
+            {
+                foreach (var p in allUrlLists)
+                {
+                    if (!dym.Dls.ContainsKey(p.ObjectUrl))
+                    {
+                        dym.Dls.Add(p.ObjectUrl, p);
+                    }
+                }
+            }
+            #endregion
+
+            #region 获取资源集合
+            if (dym.Mps == null)
+            {
+                Obe.Msg(report, Tz.Zt, k++);
+
+                var resources = DaMapper.GetList<D33>();
+                #region 批量验证文件存在性
+                if (resources.Count > 0)
+                {
+                    var remove = new List<D33>();
+                    resources
+                        .ForBatch(2000,
+                        (items, s, e) =>
+                        {
+                            Obe.Msg(report, string.Format(Tw.Ps, s, e, resources.Count));
+                            foreach (var item in items)
+                            {
+                                var s1path =
+                                    E.D5
+                                    + item.TempPathName
+                                    + item.TempFileName;
+                                if (!File.Exists(s1path))
+                                {
+                                    remove.Add(item);
+                                }
+                            }
+                        });
+
+                    foreach (var r in remove)
+                    {
+                        resources.Remove(r);
+                    }
+                }
+                #endregion
+
+                Obe.Msg(report, Tz.Zt, k++);
+                dym.Mps = resources
+                    .ToDict(
+                        p => Aog.D(Obe.ToLus(p.Url)),
+                        p => p,
+                        true,
+                        null);
+            }
+            #endregion
+
+            #region 获取请求日志集合
+            if (dym.Ers == null)
+            {
+                Obe.Msg(report, Tz.Zt, k++);
+
+                var urlLogLists = DaMapper.GetList<Eum>();
+
+                Obe.Msg(report, Tz.Zt, k++);
+                dym.Ers = urlLogLists.ToDict(
+                    p => Aog.D(Obe.ToLus(p.Url)),
+                    p => p,
+                    true,
+                    null);
+            }
+            #endregion
+        }
+
+        /// <summary>
+        /// 设置抓取对象
+        /// </summary>
+        /// <param name="dym"></param>
+        /// <param name="report"></param>
+        private static bool Handler(Action<D22> report, Dym dym)
+        {
+            #region 获取待爬取集合
+            List<D60> tem;
+            if (E.G9 == Dte.G2)
+            {
+                tem = dym.Dls
+                    .Select(p => p.Value)
+                    .Where(p =>
+                    {
+                        if (p.IsDown)
+                        {
+                            return false;
+                        }
+
+                        if (p.Depth > 1)
+                        {
+                            return false;
+                        }
+
+                        if (p.FileCustomType == 01)
+                        {
+                            return true;
+                        }
+                        else if (p.FileCustomType == 04)
+                        {
+                            return true;
+                        }
+                        return false;
+                    })
+                    .ToList();
+            }
+            else if (E.G9 == Dte.G4)
+            {
+                tem = dym.Dls
+                    .Select(p => p.Value)
+                    .Where(p =>
+                    {
+                        if (p.IsDown)
+                        {
+                            return false;
+                        }
+
+                        if (p.Depth > 1)
+                        {
+                            return false;
+                        }
+
+                        return true;
+                    })
+                    .ToList();
+            }
+            else
+            {
+                var scanEntrances = dym.Dls
+                    .Select(p => p.Value)
+                    .Where(p =>
+                    {
+                        if (p.IsDown)
+                        {
+                            return false;
+                        }
+
+                        if (p.FileCustomType == 01)
+                        {
+                            return true;
+                        }
+                        else if (p.FileCustomType == 04)
+                        {
+                            return true;
+                        }
+
+                        return false;
+                    })
+                    .OrderBy(p => p.Depth)
+                    .ThenBy(p => p.CreateDate)
+                    .ToList();
+
+                //筛选已下载的 
+                var scanResults = scanEntrances
+                    .Join(
+                    dym.Mps,
+                    p => Aog.D(p.ObjectUrl),
+                    p => p.Key,
+                    (p, q) =>
+                    {
+                        return p;
+                    })
+                    .Distinct()
+                    .Take(1000)
+                    .ToList();
+
+                if (scanResults.Count > 0)
+                {
+                    tem = scanResults;
+                }
+                else
+                {
+                    //全新抓取
+                    tem = scanEntrances.Take(200).ToList();
+                }
+            }
+
+            if (tem.Count == 0)
+            {
+                Obe.Msg(report, Fj.Ib
+                                + d(""));
+                Thread.Sleep(1000);
+                return false;
+            }
+            #endregion
+
+            #region 抓取对象
+
+            var total =
+                dym.Dls.Count(p => p.Value.IsDown);
+            var filePath =
+                Obe.ToTempPath(Tem.HTML);
+
+
+            #region 构建抓取任务
+            //渲染对象
+            var entrances = Obe.ExpList(
+                tem, dym, report, out var renderChilren);
+
+            var renderTotal =
+                total + renderChilren.Count;
+
+            var renderThreads = Gv.G ? 20 : 10;
+
+            var taskModel1 = new TaskExt.TaskMessage<D60>();
+            taskModel1.Start = () =>
+            {
+                Obe.Msg(report, string.Format(Tw.Ql,
+                    total, renderTotal));
+            };
+            taskModel1.Processed = (id, item, s, t) =>
+            {
+                Obe.Msg(report, string.Format(
+                    "{0}{1}~{2}/{3}：{4}",
+                    Fj.Os,
+                    total + s,
+                    total + t, renderTotal, item.ObjectUrl));
+            };
+
+            var taskModel2 = new TaskExt.TaskMessage<D60>();
+            taskModel2.Start = () =>
+            {
+                Obe.Msg(report, string.Format(
+                    Tw.Go,
+                    renderTotal
+                    , dym.Dls.Count));
+            };
+            taskModel2.Processed = (id, item, s, t) =>
+            {
+                var url1 = item.ObjectUrl.Bn(item.ObjectUrlReal);
+                Obe.Msg(report, string.Format(
+                    "{0}{1}~{2}/{3}：{4}",
+                    Fj.Tm,
+                    renderTotal + s,
+                    renderTotal + t,
+                    dym.Dls.Count, url1));
+            };
+
+            #endregion
+
+            #region 解析子集超链接
+            renderChilren.RunTaskLimited(renderThreads,
+                (id, item) =>
+                {
+                    if (!Csg.A(item.HttpStatusCode) && Obe.IsHtml(item))
+                    {
+                        GetPageHyperLink(ref item,
+                            Obe.ReadHtmlSheet<D60>(item));
+                    }
+                },
+                taskModel1,
+                Cte.Gts(dym));
+
+            if (Cte.IsCancel(dym))
+            {
+                return false;
+            }
+            #endregion
+
+            #region 多线程抓取入口列表数据
+            var token = Cte.Gts(dym);
+            var threads = Sdc.A();
+            entrances.RunTaskLimited(threads,
+                (id, item) =>
+                {
+                    Cms.Dah<D60>(item, filePath, Gp, report, Tem.HTML);
+                },
+                taskModel2,
+                token);
+
+            if (Cte.IsCancel(dym))
+            {
+                return false;
+            }
+            #endregion
+
+            #region 渲染数据队列
+            var befor = Z1.Gd.Invoke(Gv.A13);
+            var after = Z1.Gn.Invoke(Gv.A14);
+
+            Sd(tem,
+                dym, report, befor, after);
+            #endregion
+
+            Obe.Msg(report, Fj.Nm + "\r\n");
+
+            #endregion
+
+            return true;
+        }
+
+        /// <summary>
+        /// 生成子集并写入
+        /// </summary>
+        /// <param name="lists"></param>
+        /// <param name="dym"></param>
+        /// <param name="report"></param>
+        /// <param name="d"></param>
+        /// <param name="n"></param>
+        private static void Sd(List<D60> lists,
+            Dym dym,
+            Action<D22> report,
+            int d,
+            int n)
+        {
+            #region 收集超链接
+            Obe.Msg(report, Fj.Pk ?? "");
+
+            var pageHyperLinks = new List<D7>();
+            if (E.G9 != Dte.G4)
+            {
+                lists.ForEach(item =>
+                {
+                    if (item.PageHyperLinks != null)
+                    {
+                        pageHyperLinks.AddRange(item.PageHyperLinks);
+                    }
+                });
+            }
+
+            Obe.Msg(report, Fj.Xf ?? "");
+
+            var urlDepths = pageHyperLinks
+                .GroupBy(
+                    p => new
+                    {
+                        PageHyperLinkToUrl = Obe.ToLus(p.PageHyperLinkToUrl)
+                    },
+                    (group, links) =>
+                    {
+                        var linkList = links.ToList();
+                        var realUrls = linkList
+                            .Select(p => p.PageHyperLinkToUrlReal)
+                            .Where(p => p != null)
+                            .ToList();
+                        return new
+                        {
+                            group.PageHyperLinkToUrl,
+                            PageHyperLinkToUrlReal = realUrls,
+                            MinDepth = linkList.Min(p => p.Depth),
+                            IsIframe = linkList.Exists(p => p.IsIframe)
+                        };
+                    })
+                .Where(p =>
+                {
+                    var url = Aog.D(p.PageHyperLinkToUrl);
+                    if (dym.Dls.ContainsKey(url))
+                    {
+                        return false;
+                    }
+                    if (dym.Ers.ContainsKey(url))
+                    {
+                        return false;
+                    }
+                    return true;
+                })
+                .ToList();
+
+            if (Cte.IsCancel(dym))
+            {
+                return;
+            }
+            #endregion
+
+            #region 生成子集对象
+            var temps = new List<D60>();
+            urlDepths
+                .ForBatch(2000,
+                (items, s, e) =>
+                {
+                    Obe.Msg(report, string.Format("{0}：{1}~{2}/{3}",
+                        Ce.Mh, s, e, urlDepths.Count));
+                    foreach (var link in items)
+                    {
+                        var model = new D60
+                        {
+                            PageGuid = Guid.NewGuid(),
+                            ObjectUrl = Obe.ToLus(link.PageHyperLinkToUrl),
+                            ObjectUrlReal = link.PageHyperLinkToUrlReal.FirstOrDefault(),
+                            CreateDate = DateTime.Now,
+                            IsDown = false,
+                            Depth = link.MinDepth,
+                            FileCustomType = 00,
+                            IsIframe = link.IsIframe
+                        };
+
+                        var url = Aog.D(model.ObjectUrl);
+                        if (dym.Mps.TryGetValue(url, out var resource))
+                        {
+                            model.ContentType = resource.ContentType;
+                            model.FileCustomType = resource.FileCustomType;
+                            model.FileExtensionName = resource.FileExtensionName;
+                            model.FileHeaderName = resource.FileHeaderName;
+                            model.ResUrl = resource.ResUrl;
+                            model.TempFileName = resource.TempFileName;
+                            model.TempFilePath = resource.TempPathName;
+                        }
+                        else if (model.FileCustomType == 00)
+                        {
+                            var ext = Obe.GetUrlExtension(model.ObjectUrl);
+                            if (ext.IsWhiteSpace())
+                            {
+                                model.ContentType = "";
+                                model.FileCustomType = 04;
+                                model.FileExtensionName = "";
+                            }
+                            else if (E.F10.Contains(ext))
+                            {
+                                model.ContentType = Fj.Li;
+                                model.FileCustomType = 01;
+                                model.FileExtensionName = Ku.Uk;
+                            }
+                            else if (E.F9.Contains(ext))
+                            {
+                                model.ContentType = Wa.Rb;
+                                model.FileCustomType = 02;
+                                model.FileExtensionName = ext.ToLower();
+                            }
+                            else if (E.G5.Contains(ext))
+                            {
+                                model.ContentType = Fj.Kl;
+                                model.FileCustomType = 03;
+                                model.FileExtensionName = ext.ToLower();
+                            }
+                            else
+                            {
+                                model.ContentType = "";
+                                model.FileCustomType = 04;
+                                model.FileExtensionName = "";
+                            }
+                        }
+
+                        temps.Add(model);
+                    }
+                });
+
+            var childrens = temps
+                .OrderBy(p => p.Depth)
+                .ToList();
+            #endregion
+
+            #region 写入子集
+            var k = 1;
+            Obe.Msg(report, string.Format(
+                "{0}{1}", Sn.Hw
+                , dym.Dls.Count), k++);
+            var fg = Epe
+                .B(
+                Ads(dym.Dls.Select(p => p.Value).ToList(),
+                    d, n, childrens));
+            var dlx = new Dlx();
+            if (fg.Count > 0)
+            {
+                Obe.Msg(report, string.Format(
+                    "{0}{1}", Sn.Hw
+                    , dym.Dls.Count), k++);
+                dlx.A = fg;
+                Obe.Msg(report, string.Format(
+                "{0}{1}", Sn.Hw
+                , dym.Dls.Count), k++);
+
+                foreach (
+                    var p in fg)
+                {
+                    var url = Aog.D(p.ObjectUrl);
+                    if (!dym.Dls.ContainsKey(url))
+                    {
+                        dym.Dls.Add(url, p);
+                    }
+                }
+            }
+            #endregion
+
+            #region 获取父子关系集合
+            if (E.G9 == Dte.G6)
+            {
+                Obe.Msg(report, string.Format(
+                "{0}{1}", Sn.Hw
+                , dym.Dls.Count), k++);
+                var rs = new List<D60A>();
+                lists
+                    .ForEach(p =>
+                    {
+
+                        if (p.PageHyperLinks != null &&
+                            p.PageHyperLinks.Count > 0)
+                        {
+                            var rr1 = p
+                                .PageHyperLinks
+                                .Select(g =>
+                                    new D60A
+                                    {
+                                        PageGuid = p.PageGuid,
+                                        HyperLink = g.PageHyperLink,
+                                        ToUrl = g.PageHyperLinkToUrl
+                                    })
+                        .ToList();
+                            rs.AddRange(rr1);
+                        }
+
+                    });
+                Obe.Msg(report, string.Format(
+                "{0}{1}", Sn.Hw
+                , dym.Dls.Count), k++);
+                dlx.C = rs;
+            }
+            #endregion
+
+            #region 构建任务
+            if (lists.Count > 0)
+            {
+                Obe.Msg(report, string.Format(
+                "{0}{1}", Sn.Hw
+                , dym.Dls.Count), k++);
+
+                lists.ForEach(p =>
+                {
+                    p.PageHyperLinks = null;
+                });
+
+                Obe.Msg(report, string.Format(
+                "{0}{1}", Sn.Hw
+                , dym.Dls.Count), k++);
+                dlx.B = lists;
+            }
+            #endregion
+
+            #region 父任务写入完
+            if (Cte.IsCancel(dym))
+            {
+                return;
+            }
+            #endregion
+
+            Cuh.A<D60>(lists, dym, report, Tem.HTML,
+                    k, dlx, true);
+        }
+
+        /// <summary>
+        /// 筛选待添加的对象
+        /// </summary>
+        /// <param name="allLists"></param>
+        /// <param name="d"></param>
+        /// <param name="n"></param>
+        /// <param name="current"></param>
+        /// <returns></returns>
+        internal static List<D60> Ads(
+            List<D60> allLists
+            , int d
+            , int n
+            , List<D60> current)
+        {
+            var allNums = allLists
+                .Count(model =>
+                    model.FileCustomType == 01
+                    || model.FileCustomType == 04);
+
+            var excNums = n - allNums;
+
+            var lists = current
+                .Where(p =>
+                {
+                    if (p.FileCustomType == 01)
+                    {
+                        return true;
+                    }
+                    else if (p.FileCustomType == 04)
+                    {
+                        return true;
+                    }
+                    return false;
+                })
+                .OrderByDescending(p => p.IsIframe)
+                .ThenBy(p => p.FileCustomType)
+                .Where(p => p.IsIframe
+                || p.Depth <= d)
+                .ToList();
+            if (lists.Count > excNums)
+            {
+                var frames = lists
+                    .Count(p => p.IsIframe);
+                if (frames > excNums)
+                {
+                    excNums = frames;
+                }
+            }
+
+            var entrances = lists.Take(excNums).ToList();
+
+            var childrens = current
+                .Where(p =>
+                {
+                    if (Ind.C.J8
+                    && p.FileCustomType == 03)
+                    {
+                        return true;
+                    }
+                    else if (p.FileCustomType == 02)
+                    {
+                        return true;
+                    }
+                    return false;
+                })
+                .ToList();
+
+
+            var temp = entrances.Union(childrens).Select(p =>
+             {
+                 p.PageHyperLinks = null;
+                 return p;
+             }).ToList();
+            return temp;
+        }
+
+        /// <summary>
+        /// 写入数据库
+        /// </summary>
+        /// <param name="url"></param>
+        /// <param name="realUrl"></param>
+        /// <param name="depth"></param>
+        private static D60 AddUrl(string url, string realUrl,
+            int depth)
+        {
+            if (E.G9 == Dte.G4)
+            {
+                var pageGuid = Guid.NewGuid();
+                var model = new D60
+                {
+                    PageGuid = pageGuid,
+                    ObjectUrl = url,
+                    ObjectUrlReal = realUrl,
+                    CreateDate = DateTime.Now,
+                    TempFilePath = Obe.ToTempPath(Tem.HTML),
+                    TempFileName = pageGuid.ToString(),
+                    IsDown = false,
+                    ContentType = null,
+                    HttpStatusCode = 0,
+                    Depth = depth,
+                    FileCustomType = 04,
+                    FileExtensionName = ""
+                };
+                Da.Insert(model);
+
+                return model;
+            }
+            else
+            {
+                var pageGuid = Guid.NewGuid();
+                var model = new D60
+                {
+                    PageGuid = pageGuid,
+                    ObjectUrl = url,
+                    ObjectUrlReal = realUrl,
+                    CreateDate = DateTime.Now,
+                    TempFilePath = Obe.ToTempPath(Tem.HTML),
+                    TempFileName = pageGuid.ToString(),
+                    IsDown = false,
+                    ContentType = null,
+                    HttpStatusCode = 0,
+                    Depth = depth,
+                    FileCustomType = 01,
+                    FileExtensionName = Ku.Uk
+                };
+                Da.Insert(model);
+
+                return model;
+            }
+        }
+
+        /// <summary>
+        /// 请求资源并识别类型
+        /// </summary>
+        /// <param name="item"></param>
+        /// <param name="report"></param>
+        /// <returns></returns>
+        private static IRestResponse Gp(D60 item,
+            Action<D22> report)
+        {
+            if (!Gv.A19)
+            {
+                if (Gv.A17 < DateTime.Now)
+                {
+                    return null;
+                }
+                if (DateTime.Now < Sdc.D)
+                {
+                    return null;
+                }
+            }
+
+            var response = Hsv.Gpr(
+                item.ObjectUrl.Bn(item.ObjectUrlReal),
+                report);
+
+            if (!Csg.A((int)response.StatusCode))
+            {
+                var fileTypeModal =
+                    response.GetFileType(true);
+                var fileType =
+                    fileTypeModal?.FileType ?? FileTypeEnum.G;
+                if (fileType == FileTypeEnum.A)
+                {
+                    item.ContentType = Qk.Jg;
+                    item.FileCustomType = 01;
+                    item.ResUrl = response.ResponseUri?.ToString();
+
+                    GetPageHyperLink(ref item,
+                        response.Content);
+                }
+                else if (fileType == FileTypeEnum.D)
+                {
+                    item.ContentType = Wa.Rb;
+                    item.FileCustomType = 02;
+                }
+                else
+                {
+                    if (response.ContentType
+                        .IsContains(Wa.Ty)
+                        || response.ContentType
+                        .IsContains(Wa.Pq)
+                        )
+                    {
+                        item.ContentType = Fj.Kl;
+                    }
+                    else
+                    {
+                        item.ContentType = response.ContentType;
+                    }
+                    item.FileCustomType = 03;
+
+                }
+
+                try
+                {
+                    item.FileExtensionName = fileTypeModal?.Ext ?? "";
+                }
+                catch (Exception)
+                {
+                    item.FileExtensionName = "";
+                }
+                item.ResUrl = response.ResponseUri?.ToString()
+                    ?? item.ObjectUrl;
+            }
+            else
+            {
+                item.FileCustomType = 00;
+                item.ContentType = "";
+                item.FileExtensionName = "";
+            }
+
+
+            return response;
+        }
+
+        internal static void GetPageHyperLink(
+            ref D60 item, string content)
+        {
+            if (item.ObjectUrl.ToUr() != null)
+            {
+                var doc = content.AsHtmlDocument();
+                if (doc == null)
+                {
+                    return;
+                }
+                item.PageHyperLinks =
+                   Fph.GetHyperLinkUrl(
+                       false,
+                       new D3
+                       {
+                           Doc = doc,
+                           Html = content,
+                           Guid = item.PageGuid,
+                           Url = item.ObjectUrl,
+                           ResUri = item.ResUrl.ToBothUri(item.ObjectUrl)
+                       },
+                   true, true, false);
+
+                #region 规划深度
+                if (item.PageHyperLinks.HasRow())
+                {
+                    var depth = item.Depth + 1;
+                    foreach (var p in item.PageHyperLinks)
+                    {
+                        p.Depth = (p.IsIframe) ?
+                        item.Depth : depth;
+                    }
+                }
+                #endregion
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Text.RegularExpressions;
+using ExCSS;
+using Tool.Common;
+
+namespace Tool.Parse {
+    static class Pen {
+        internal static string Csc(string s) {
+            return RegCss.Replace(s, "").Trim(new[] { ' ', '\t', '\r', '\n' });
+        }
+
+        /// <summary>
+        /// Blank input gives an empty sheet and true. A parse failure gives an empty sheet and
+        /// false, so sheet is never null.
+        /// </summary>
+        internal static bool AsSheet(this string css, out StyleSheet sheet) {
+            if (string.IsNullOrWhiteSpace(css)) {
+                sheet = new StyleSheet();
+                return true;
+            }
+
+            Parser parser = new Parser();
+            try {
+                // Cleaning sits inside the try, so its failures also return false.
+                var str = Csc(css);
+                StyleSheet value = parser.Parse(str);
+                sheet = value;
+                return true;
+            } catch (Exception) {
+                sheet = new StyleSheet();
+                return false;
+            }
+        }
+
+        static readonly Regex RegCss = new Regex(Zz.Uj, Co.Sic);
+    }
+}
