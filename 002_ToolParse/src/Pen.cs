@@ -13,21 +13,21 @@ namespace Tool.Parse {
         /// Blank input gives an empty sheet and true. A parse failure gives an empty sheet and
         /// false, so sheet is never null.
         /// </summary>
-        internal static bool AsSheet(this string css, out StyleSheet sheet) {
+        internal static bool AsSheet(this string css, out Stylesheet sheet) {
             if (string.IsNullOrWhiteSpace(css)) {
-                sheet = new StyleSheet();
+                sheet = new StylesheetParser().Parse("");
                 return true;
             }
 
-            Parser parser = new Parser();
+            StylesheetParser parser = new StylesheetParser();
             try {
                 // Cleaning sits inside the try, so its failures also return false.
                 var str = Csc(css);
-                StyleSheet value = parser.Parse(str);
+                Stylesheet value = parser.Parse(str);
                 sheet = value;
                 return true;
             } catch (Exception) {
-                sheet = new StyleSheet();
+                sheet = new StylesheetParser().Parse("");
                 return false;
             }
         }

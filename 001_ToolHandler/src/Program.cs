@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using Tool.Common;
+using Tool.Models;
+using Tool.Parse;
+
+namespace Tool.Handler
+{
+    internal class Program
+    {
+        private const string Usage = "Usage: Tool <mode 2|4|6> <max depth> <max pages> <url>...";
+
+        internal static void Main(string[] args)
+        {
+            if (args.Length < 4
+                || !int.TryParse(args[0], out var mode)
+                || !int.TryParse(args[1], out var depth)
+                || !int.TryParse(args[2], out var pages))
+            {
+                Console.WriteLine(Usage);
+                return;
+            }
+
+            E.G9 = (Dte)mode;
+            Gv.A13 = depth;
+            Gv.A14 = pages;
+            var dym = new Dym();
+            Console.CancelKeyPress += (s, e) =>
+            {
+                e.Cancel = true;
+                dym.TokenSource.Cancel();
+            };
+
+            Pah.A(args.Skip(3).ToList(), r => Console.WriteLine(r.Message), 1, dym);
+
+            foreach (var row in dym.Dls.Values.Where(p => p.IsDown))
+            {
+                Console.WriteLine(row.ObjectUrl);
+                foreach (var url in Phr.GetPageUrl(row).Urls)
+                {
+                    Console.WriteLine("    " + url);
+                }
+            }
+        }
+    }
+}

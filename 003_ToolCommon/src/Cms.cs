@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using RestSharp;
+using Tool.Models;
+
+namespace Tool.Common
+{
+    public static class Cms
+    {
+        /// <summary>
+        /// Fetches the row through get; the row becomes down with the status, and a good body goes to disk.
+        /// </summary>
+        public static void Dah<T>(T row, string path, Func<T, Action<D22>, IRestResponse> get,
+            Action<D22> report, Tem tem) where T : D60
+        {
+            var response = get(row, report);
+            row.IsDown = true;
+            row.HttpStatusCode = (int)(response?.StatusCode ?? 0);
+            if (!Csg.A(row.HttpStatusCode))
+            {
+                Directory.CreateDirectory(E.D5 + path);
+                File.WriteAllBytes(E.D5 + path + row.TempFileName, response.RawBytes ?? new byte[0]);
+            }
+        }
+    }
+}

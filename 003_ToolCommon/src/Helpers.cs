@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Tool.Models;
+
+namespace Tool.Common
+{
+    public static class Aog
+    {
+        /// <summary>
+        /// Dictionary key: the URL with %-escapes decoded.
+        /// </summary>
+        public static string D(string url)
+        {
+            return Uri.UnescapeDataString(url);
+        }
+    }
+
+    public static class Csg
+    {
+        /// <summary>
+        /// True for a failure: no answer, below 200, 400 up.
+        /// </summary>
+        public static bool A(int code)
+        {
+            return code < 200 || code >= 400;
+        }
+    }
+
+    public static class Cte
+    {
+        public static bool IsCancel(Dym dym)
+        {
+            return dym.TokenSource.IsCancellationRequested;
+        }
+
+        public static CancellationToken Gts(Dym dym)
+        {
+            return dym.TokenSource.Token;
+        }
+    }
+
+    public static class Loh
+    {
+        public static void Log(string text)
+        {
+            Console.Error.WriteLine(text);
+        }
+    }
+
+    public static class Epe
+    {
+        /// <summary>
+        /// Names each row without a file after its PageGuid, under the page folder.
+        /// </summary>
+        public static List<D60> B(List<D60> rows)
+        {
+            foreach (var row in rows)
+            {
+                if (string.IsNullOrEmpty(row.TempFileName))
+                {
+                    row.TempFileName = row.PageGuid.ToString();
+                    row.TempFilePath = Obe.ToTempPath(Tem.HTML);
+                }
+            }
+            return rows;
+        }
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using HtmlAgilityPack;
+using Tool.Models;
+
+namespace Tool.Common
+{
+    public static class Obe
+    {
+        public static void Msg(Action<D22> report, string text, int k = 0)
+        {
+            report?.Invoke(new D22 { Message = text, Step = k });
+        }
+
+        /// <summary>
+        /// Key form: trimmed, lower case, no #fragment.
+        /// </summary>
+        public static string ToLus(string url)
+        {
+            var value = url.Trim().ToLower();
+            var i = value.IndexOf('#');
+            return i < 0 ? value : value.Substring(0, i);
+        }
+
+        public static string B(this string url, out string real)
+        {
+            real = url.Trim();
+            return ToLus(url);
+        }
+
+        public static string Bn(this string url, string real)
+        {
+            return string.IsNullOrWhiteSpace(real) ? url : real;
+        }
+
+        /// <summary>
+        /// Absolute http(s) Uri, else null.
+        /// </summary>
+        public static Uri ToUr(this string url)
+        {
+            if (Uri.TryCreate(url, UriKind.Absolute, out var uri)
+                && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+            {
+                return uri;
+            }
+            return null;
+        }
+
+        public static Uri ToBothUri(this string resUrl, string objectUrl)
+        {
+            return resUrl.ToUr() ?? objectUrl.ToUr();
+        }
+
+        public static HtmlDocument AsHtmlDocument(this string html)
+        {
+            if (string.IsNullOrWhiteSpace(html))
+            {
+                return null;
+            }
+            var doc = new HtmlDocument();
+            doc.LoadHtml(html);
+            return doc;
+        }
+
+        public static string ToTempPath(Tem tem)
+        {
+            return tem.ToString().ToLower() + "/";
+        }
+
+        public static string ReadHtmlSheet<T>(T row) where T : D60
+        {
+            var path = E.D5 + row.TempFilePath + row.TempFileName;
+            return File.Exists(path) ? File.ReadAllText(path) : "";
+        }
+
+        public static bool IsHtml(D60 row)
+        {
+            return row.FileCustomType == 1;
+        }
+
+        /// <summary>
+        /// Lower case, no dot, "" when none.
+        /// </summary>
+        public static string GetUrlExtension(string url)
+        {
+            var path = url.ToUr()?.AbsolutePath ?? url;
+            return Path.GetExtension(path).TrimStart('.').ToLower();
+        }
+
+        /// <summary>
+        /// Rows already on disk (dym.Mps) go to cached, as fetched; the rest are returned to be fetched.
+        /// </summary>
+        public static List<D60> ExpList(List<D60> rows, Dym dym, Action<D22> report, out List<D60> cached)
+        {
+            cached = new List<D60>();
+            var fetch = new List<D60>();
+            foreach (var row in rows)
+            {
+                if (dym.Mps.TryGetValue(Aog.D(row.ObjectUrl), out var file))
+                {
+                    row.TempFilePath = file.TempPathName;
+                    row.TempFileName = file.TempFileName;
+                    row.ContentType = file.ContentType;
+                    row.FileCustomType = file.FileCustomType;
+                    row.FileExtensionName = file.FileExtensionName;
+                    row.ResUrl = file.ResUrl;
+                    row.IsDown = true;
+                    row.HttpStatusCode = 200;
+                    cached.Add(row);
+                }
+                else
+                {
+                    fetch.Add(row);
+                }
+            }
+            return fetch;
+        }
+    }
+}

@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Tool.Common;
+using Tool.DataAccess;
+using Tool.Handler;
+using Tool.Models;
+using Xunit;
+
+namespace Tool.Tests
+{
+    public class CrawlTests
+    {
+        private const string Html = "text/html";
+
+        private static Site NewSite()
+        {
+            return new Site(new Dictionary<string, (string, string)>
+            {
+                ["/index.html"] = (Html, "<a href='a.html'>a</a><a href='b.html#top'>b</a><a href='s.css'>s</a>"
+                    + "<a href='f.zip'>f</a><a href='http://other.example/x.html'>x</a>"
+                    + "<a href='mailto:me@example.com'>m</a><iframe src='frame.html'></iframe>"),
+                ["/a.html"] = (Html, "<a href='c.html'>c</a>"),
+                ["/b.html"] = (Html, "<a href='index.html'>home</a>"),
+                ["/c.html"] = (Html, "c"),
+                ["/frame.html"] = (Html, "frame"),
+                ["/s.css"] = ("text/css", "body{color:red}"),
+                ["/f.zip"] = ("application/zip", "PK")
+            });
+        }
+
+        private static Dym Crawl(Dte mode, params string[] urls)
+        {
+            E.G9 = mode;
+            Gv.A13 = 2;
+            Gv.A14 = 10;
+            var dym = new Dym();
+            Pah.A(urls.ToList(), null, 1, dym);
+            return dym;
+        }
+
+        private static Dictionary<string, D60> Rows(Site site)
+        {
+            return new DtDa().GetList<D60>().ToDictionary(p => p.ObjectUrl.Replace(site.Root, ""));
+        }
+
+        [Fact]
+        public void WholeSiteFetchesPagesToTheDepthAndStoresRowsRelationsAndFiles()
+        {
+            Site.NewStore();
+            using var site = NewSite();
+            Crawl(Dte.G6, site.Root + "index.html");
+
+            var rows = Rows(site);
+            Assert.Equal(new[] { "a.html", "b.html", "f.zip", "frame.html", "index.html", "s.css" },
+                rows.Keys.OrderBy(p => p));
+            Assert.All(new[] { "index.html", "a.html", "b.html", "frame.html" }, p =>
+            {
+                Assert.True(rows[p].IsDown);
+                Assert.Equal(1, rows[p].FileCustomType);
+                Assert.True(File.Exists(E.D5 + rows[p].TempFilePath + rows[p].TempFileName));
+            });
+            Assert.Equal(2, rows["s.css"].FileCustomType);
+            Assert.Equal(3, rows["f.zip"].FileCustomType);
+            Assert.False(rows["s.css"].IsDown);
+            Assert.Equal(4, site.Hits);
+            Assert.Contains(new DtDa().GetList<D60A>(),
+                p => p.PageGuid == rows["index.html"].PageGuid && p.ToUrl == site.Root + "f.zip");
+            Assert.Equal(4, new DmDa().GetList<D33>().Count);
+        }
+
+        [Fact]
+        public void PagesModeFetchesTheGivenPagesAndRecordsTheirLinks()
+        {
+            Site.NewStore();
+            using var site = NewSite();
+            Crawl(Dte.G2, site.Root + "index.html");
+
+            var rows = Rows(site);
+            // the given page and its iframe, which stays at the page's depth
+            Assert.Equal(2, site.Hits);
+            Assert.True(rows["index.html"].IsDown);
+            Assert.True(rows["frame.html"].IsDown);
+            Assert.False(rows["a.html"].IsDown);
+            Assert.Equal(2, rows["a.html"].Depth);
+        }
+
+        [Fact]
+        public void UrlListModeFetchesEachGivenUrlAndRecordsNoLinks()
+        {
+            Site.NewStore();
+            using var site = NewSite();
+            Crawl(Dte.G4, site.Root + "index.html", site.Root + "s.css");
+
+            var rows = Rows(site);
+            Assert.Equal(2, rows.Count);
+            Assert.Equal(2, site.Hits);
+            Assert.Equal(1, rows["index.html"].FileCustomType);
+            Assert.Equal(2, rows["s.css"].FileCustomType);
+            Assert.True(rows["s.css"].IsDown);
+        }
+
+        [Fact]
+        public void ASecondCrawlOnTheSameStoreFetchesNothing()
+        {
+            Site.NewStore();
+            using var site = NewSite();
+            Crawl(Dte.G6, site.Root + "index.html");
+            var hits = site.Hits;
+            Crawl(Dte.G6, site.Root + "index.html");
+
+            Assert.Equal(hits, site.Hits);
+        }
+
+        [Fact]
+        public void ACancelledCrawlFetchesNothing()
+        {
+            Site.NewStore();
+            using var site = NewSite();
+            E.G9 = Dte.G6;
+            var dym = new Dym();
+            dym.TokenSource.Cancel();
+            Pah.A(new List<string> { site.Root + "index.html" }, null, 1, dym);
+
+            Assert.Equal(0, site.Hits);
+        }
+
+        [Fact]
+        public void FailedRequestsKeepTheirStatusAndAreLogged()
+        {
+            Site.NewStore();
+            using var site = NewSite();
+            var silent = "http://127.0.0.1:" + Site.FreePort() + "/";
+            Crawl(Dte.G6, site.Root + "missing.html", silent);
+
+            var rows = new DtDa().GetList<D60>();
+            Assert.Equal(2, rows.Count);
+            Assert.Equal(404, rows.Single(p => p.ObjectUrl == site.Root + "missing.html").HttpStatusCode);
+            Assert.Equal(0, rows.Single(p => p.ObjectUrl == silent).HttpStatusCode);
+            Assert.All(rows, p => Assert.Equal(0, p.FileCustomType));
+            Assert.Equal(2, new DmDa().GetList<Eum>().Count);
+        }
+
+        [Fact]
+        public void AnUnregisteredCopyFetchesNothing()
+        {
+            Site.NewStore();
+            Gv.A19 = false;
+            using var site = NewSite();
+            Crawl(Dte.G6, site.Root + "index.html");
+
+            Assert.Equal(0, site.Hits);
+        }
+
+        [Fact]
+        public void AdsKeepsTheDepthAndPageBudgetIframesAndFilesOnlyWhenRecorded()
+        {
+            D60 Row(int type, int depth, bool iframe = false) =>
+                new D60 { FileCustomType = type, Depth = depth, IsIframe = iframe };
+            var known = new List<D60> { Row(1, 1) };
+            var page = Row(4, 2);
+            var deep = Row(1, 3);
+            var frame = Row(1, 3, true);
+            var sheet = Row(2, 3);
+            var file = Row(3, 3);
+            var current = new List<D60> { page, deep, frame, sheet, file };
+
+            Assert.Equal(new[] { frame, page, sheet, file }, Pah.Ads(known, 2, 3, current));
+            Assert.Equal(new[] { frame, sheet, file }, Pah.Ads(known, 2, 2, current));
+            Ind.C.J8 = false;
+            try
+            {
+                Assert.Equal(new[] { frame, page, sheet }, Pah.Ads(known, 2, 3, current));
+            }
+            finally
+            {
+                Ind.C.J8 = true;
+            }
+        }
+    }
+}
