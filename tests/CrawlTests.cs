@@ -114,6 +114,25 @@ namespace Tool.Tests
         }
 
         [Fact]
+        public void AGivenUrlAddedToALoadedStateIsFoundByItsLinks()
+        {
+            Site.NewStore();
+            using var site = new Site(new Dictionary<string, (string, string)>
+            {
+                ["/index.html"] = (Html, "<a href='my%20page.html'>p</a>"),
+                ["/my%20page.html"] = (Html, "p"),
+                ["/c.html"] = (Html, "c")
+            });
+            E.G9 = Dte.G6;
+            var dym = new Dym();
+            Pah.A(new List<string> { site.Root + "c.html" }, null, 1, dym);
+            Pah.A(new List<string> { site.Root + "index.html", site.Root + "my%20page.html" }, null, 1, dym);
+
+            Assert.Single(new DtDa().GetList<D60>(), p => p.ObjectUrl == site.Root + "my%20page.html");
+            Assert.Equal(3, site.Hits);
+        }
+
+        [Fact]
         public void ACancelledCrawlFetchesNothing()
         {
             Site.NewStore();

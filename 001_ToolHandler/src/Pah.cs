@@ -129,9 +129,10 @@ namespace Tool.Handler
             {
                 foreach (var p in allUrlLists)
                 {
-                    if (!dym.Dls.ContainsKey(p.ObjectUrl))
+                    var url = Aog.D(Obe.ToLus(p.ObjectUrl));
+                    if (!dym.Dls.ContainsKey(url))
                     {
-                        dym.Dls.Add(p.ObjectUrl, p);
+                        dym.Dls.Add(url, p);
                     }
                 }
             }
