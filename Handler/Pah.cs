@@ -11,7 +11,6 @@ using Tool.Common;
 using Tool.Models;
 using Tool.Parse;
 using Tool.DataAccess;
-using HtmlAgilityPack;
 using System.Security.Cryptography;
 
 namespace Tool.Handler
@@ -618,7 +617,7 @@ namespace Tool.Handler
                         if (p.PageHyperLinks != null &&
                             p.PageHyperLinks.Count > 0)
                         {
-                            var rr1 = p
+                            rs.AddRange(p
                                 .PageHyperLinks
                                 .Select(g =>
                                     new D60A
@@ -626,9 +625,7 @@ namespace Tool.Handler
                                         PageGuid = p.PageGuid,
                                         HyperLink = g.PageHyperLink,
                                         ToUrl = g.PageHyperLinkToUrl
-                                    })
-                        .ToList();
-                            rs.AddRange(rr1);
+                                    }));
                         }
 
                     });
@@ -737,12 +734,11 @@ namespace Tool.Handler
                 .ToList();
 
 
-            var temp = entrances.Union(childrens).Select(p =>
+            return entrances.Union(childrens).Select(p =>
              {
                  p.PageHyperLinks = null;
                  return p;
              }).ToList();
-            return temp;
         }
 
         /// <summary>

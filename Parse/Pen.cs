@@ -22,9 +22,7 @@ namespace Tool.Parse {
             StylesheetParser parser = new StylesheetParser();
             try {
                 // Cleaning sits inside the try, so its failures also return false.
-                var str = Csc(css);
-                Stylesheet value = parser.Parse(str);
-                sheet = value;
+                sheet = parser.Parse(Csc(css));
                 return true;
             } catch (Exception) {
                 sheet = new StylesheetParser().Parse("");

@@ -1,5 +1,3 @@
-using System;
-using System.Data.SqlTypes;
 using Tool.Common;
 using Tool.Models;
 
@@ -33,17 +31,15 @@ namespace Tool.Parse {
                 ResUri = Obe.ToBothUri(model.ResUrl, model.ObjectUrl)
             };
 
-            var nmodel = Ndf.G;
-
-            if (nmodel.A2) {
+            if (Ndf.G.A2) {
                 Fph.GetLinkUrl(exmodel, ref model_2);
             }
 
-            if (nmodel.A3) {
+            if (Ndf.G.A3) {
                 Fph.GetScriptUrl(exmodel, ref model_2);
             }
 
-            if (nmodel.IsPi) {
+            if (Ndf.G.IsPi) {
                 Fph.GetPictureUrl(exmodel, ref model_2);
                 // Srcset scanning needs both IsPi and Gv.A19.
                 if (Gv.A19)
@@ -55,11 +51,11 @@ namespace Tool.Parse {
                 if (IsR == false) { Loh.Log(Sg.Hw); return model_2; }
             }
 
-            if (nmodel.A5) {
+            if (Ndf.G.A5) {
                 Fph.GetFlashUrl(exmodel, ref model_2);
             }
 
-            if (nmodel.A6) {
+            if (Ndf.G.A6) {
                 Fph.GetFileUrl(exmodel, ref model_2);
             }
 
