@@ -10,8 +10,8 @@ namespace Tool.Common
         /// <summary>
         /// Fetches the row through get; the row becomes down with the status, and a good body goes to disk.
         /// </summary>
-        public static void Dah<T>(T row, string path, Func<T, Action<D22>, IRestResponse> get,
-            Action<D22> report, Tem tem) where T : D60
+        public static void Dah<T>(T row, string path, Func<T, Action<Progress>, IRestResponse> get,
+            Action<Progress> report, Tem tem) where T : CrawlObject
         {
             var response = get(row, report);
             row.IsDown = true;

@@ -13,46 +13,46 @@ namespace Tool.Common
         private static readonly DmDa DaMapper = new DmDa();
 
         /// <summary>
-        /// Writes the batch (insert A and C, update B); with map, files fetched go to the
-        /// mapper as D33 and failed requests as Eum.
+        /// Writes the batch (insert Added and Links, update Processed); with map, files fetched go
+        /// to the mapper as Resource and failed requests as UrlLog.
         /// </summary>
-        public static void A<T>(List<T> rows, Dym dym, Action<D22> report, Tem tem,
-            int k, Dlx dlx, bool map) where T : D60
+        public static void A<T>(List<T> rows, CrawlState state, Action<Progress> report, Tem tem,
+            int k, WriteBatch batch, bool map) where T : CrawlObject
         {
-            Obe.Msg(report, Sn.Hw + dym.Dls.Count, k++);
-            if (dlx.A.HasRow())
+            Obe.Msg(report, Sn.Hw + state.Objects.Count, k++);
+            if (batch.Added.HasRow())
             {
-                Da.Insert(dlx.A);
+                Da.Insert(batch.Added);
             }
-            if (dlx.C.HasRow())
+            if (batch.Links.HasRow())
             {
-                Da.Insert(dlx.C);
+                Da.Insert(batch.Links);
             }
-            if (dlx.B.HasRow())
+            if (batch.Processed.HasRow())
             {
-                Da.Update(dlx.B);
+                Da.Update(batch.Processed);
             }
             if (!map)
             {
                 return;
             }
 
-            Obe.Msg(report, Sn.Hw + dym.Dls.Count, k);
+            Obe.Msg(report, Sn.Hw + state.Objects.Count, k);
             foreach (var row in rows)
             {
                 var url = Aog.D(Obe.ToLus(row.ObjectUrl));
                 if (Csg.A(row.HttpStatusCode))
                 {
-                    if (!dym.Ers.ContainsKey(url))
+                    if (!state.UrlLogs.ContainsKey(url))
                     {
-                        var log = new Eum { Url = row.ObjectUrl };
+                        var log = new UrlLog { Url = row.ObjectUrl };
                         DaMapper.Insert(log);
-                        dym.Ers.Add(url, log);
+                        state.UrlLogs.Add(url, log);
                     }
                 }
-                else if (!dym.Mps.ContainsKey(url))
+                else if (!state.Resources.ContainsKey(url))
                 {
-                    var file = new D33
+                    var file = new Resource
                     {
                         Url = row.ObjectUrl,
                         TempPathName = row.TempFilePath,
@@ -64,7 +64,7 @@ namespace Tool.Common
                         ResUrl = row.ResUrl
                     };
                     DaMapper.Insert(file);
-                    dym.Mps.Add(url, file);
+                    state.Resources.Add(url, file);
                 }
             }
         }

@@ -29,14 +29,14 @@ namespace Tool.Common
 
     public static class Cte
     {
-        public static bool IsCancel(Dym dym)
+        public static bool IsCancel(CrawlState state)
         {
-            return dym.TokenSource.IsCancellationRequested;
+            return state.TokenSource.IsCancellationRequested;
         }
 
-        public static CancellationToken Gts(Dym dym)
+        public static CancellationToken Gts(CrawlState state)
         {
-            return dym.TokenSource.Token;
+            return state.TokenSource.Token;
         }
     }
 
@@ -53,7 +53,7 @@ namespace Tool.Common
         /// <summary>
         /// Names each row without a file after its PageGuid, under the page folder.
         /// </summary>
-        public static List<D60> B(List<D60> rows)
+        public static List<CrawlObject> B(List<CrawlObject> rows)
         {
             foreach (var row in rows)
             {

@@ -9,7 +9,7 @@ namespace Tool.Common
         /// <summary>
         /// GET the URL; a request that got no answer is reported.
         /// </summary>
-        public static IRestResponse Gpr(string url, Action<D22> report)
+        public static IRestResponse Gpr(string url, Action<Progress> report)
         {
             var response = new RestClient(url).Execute(new RestRequest(Method.GET));
             if (response.ResponseStatus != ResponseStatus.Completed)

@@ -8,9 +8,9 @@ namespace Tool.Common
 {
     public static class Obe
     {
-        public static void Msg(Action<D22> report, string text, int k = 0)
+        public static void Msg(Action<Progress> report, string text, int k = 0)
         {
-            report?.Invoke(new D22 { Message = text, Step = k });
+            report?.Invoke(new Progress { Message = text, Step = k });
         }
 
         /// <summary>
@@ -68,13 +68,13 @@ namespace Tool.Common
             return tem.ToString().ToLower() + "/";
         }
 
-        public static string ReadHtmlSheet<T>(T row) where T : D60
+        public static string ReadHtmlSheet<T>(T row) where T : CrawlObject
         {
             var path = E.D5 + row.TempFilePath + row.TempFileName;
             return File.Exists(path) ? File.ReadAllText(path) : "";
         }
 
-        public static bool IsHtml(D60 row)
+        public static bool IsHtml(CrawlObject row)
         {
             return row.FileCustomType == 1;
         }
@@ -89,15 +89,15 @@ namespace Tool.Common
         }
 
         /// <summary>
-        /// Rows already on disk (dym.Mps) go to cached, as fetched; the rest are returned to be fetched.
+        /// Rows already on disk (state.Resources) go to cached, as fetched; the rest are returned to be fetched.
         /// </summary>
-        public static List<D60> ExpList(List<D60> rows, Dym dym, Action<D22> report, out List<D60> cached)
+        public static List<CrawlObject> ExpList(List<CrawlObject> rows, CrawlState state, Action<Progress> report, out List<CrawlObject> cached)
         {
-            cached = new List<D60>();
-            var fetch = new List<D60>();
+            cached = new List<CrawlObject>();
+            var fetch = new List<CrawlObject>();
             foreach (var row in rows)
             {
-                if (dym.Mps.TryGetValue(Aog.D(row.ObjectUrl), out var file))
+                if (state.Resources.TryGetValue(Aog.D(row.ObjectUrl), out var file))
                 {
                     row.TempFilePath = file.TempPathName;
                     row.TempFileName = file.TempFileName;

@@ -39,11 +39,11 @@ namespace Tool.DataAccess
         /// <summary>
         /// Replaces the stored rows of the same PageGuid.
         /// </summary>
-        public void Update(List<D60> rows)
+        public void Update(List<CrawlObject> rows)
         {
             lock (Lock)
             {
-                var all = Read<D60>();
+                var all = Read<CrawlObject>();
                 foreach (var row in rows)
                 {
                     var i = all.FindIndex(p => p.PageGuid == row.PageGuid);
@@ -77,7 +77,7 @@ namespace Tool.DataAccess
     }
 
     /// <summary>
-    /// The mapper's store (D33, Eum).
+    /// The mapper's store (Resource, UrlLog).
     /// </summary>
     public class DmDa : DtDa
     {

@@ -25,9 +25,9 @@ namespace Tool.Handler
 
         internal static void A(
              List<string> urls,
-             Action<D22> report,
+             Action<Progress> report,
              int d,
-             Dym dym
+             CrawlState state
             )
         {
             #region 获取待爬取Url集合
@@ -37,7 +37,7 @@ namespace Tool.Handler
             urlTemps.AddRange(urls);
 
             var storyLists = Da
-                .GetList<D60>();
+                .GetList<CrawlObject>();
             var urlLists = urlTemps.Except(
                 storyLists,
                 p => p.ToLower(),
@@ -45,7 +45,7 @@ namespace Tool.Handler
                 )
                 .ToList();
 
-            var allUrlLists = new List<D60>();
+            var allUrlLists = new List<CrawlObject>();
             urlLists
                 .ForEach(u =>
                 {
@@ -56,17 +56,17 @@ namespace Tool.Handler
             #endregion
 
             #region 初始化数据
-            Rd(dym, report, allUrlLists);
+            Rd(state, report, allUrlLists);
             #endregion
 
             #region 循环抓取对象
             do
             {
-                if (Cte.IsCancel(dym))
+                if (Cte.IsCancel(state))
                 {
                     break;
                 }
-            } while (Handler(report, dym));
+            } while (Handler(report, state));
             #endregion
         }
 
@@ -101,24 +101,24 @@ namespace Tool.Handler
         /// <summary>
         /// 初始化数据
         /// </summary>
-        /// <param name="dym"></param>
+        /// <param name="state"></param>
         /// <param name="report"></param>
         /// <param name="allUrlLists"></param>
-        private static void Rd(Dym dym
-            , Action<D22> report
-            , List<D60> allUrlLists)
+        private static void Rd(CrawlState state
+            , Action<Progress> report
+            , List<CrawlObject> allUrlLists)
         {
             var k = 1;
             #region 获取状态数据
-            if (dym.Dls == null)
+            if (state.Objects == null)
             {
                 Obe.Msg(report, Tz.Zt, k++);
 
                 var storyLists = Da
-                    .GetList<D60>();
+                    .GetList<CrawlObject>();
 
                 Obe.Msg(report, Tz.Zt, k++);
-                dym.Dls = storyLists.ToDict(
+                state.Objects = storyLists.ToDict(
                     p => Aog.D(Obe.ToLus(p.ObjectUrl)),
                     p => p,
                     true,
@@ -129,24 +129,24 @@ namespace Tool.Handler
                 foreach (var p in allUrlLists)
                 {
                     var url = Aog.D(Obe.ToLus(p.ObjectUrl));
-                    if (!dym.Dls.ContainsKey(url))
+                    if (!state.Objects.ContainsKey(url))
                     {
-                        dym.Dls.Add(url, p);
+                        state.Objects.Add(url, p);
                     }
                 }
             }
             #endregion
 
             #region 获取资源集合
-            if (dym.Mps == null)
+            if (state.Resources == null)
             {
                 Obe.Msg(report, Tz.Zt, k++);
 
-                var resources = DaMapper.GetList<D33>();
+                var resources = DaMapper.GetList<Resource>();
                 #region 批量验证文件存在性
                 if (resources.Count > 0)
                 {
-                    var remove = new List<D33>();
+                    var remove = new List<Resource>();
                     resources
                         .ForBatch(2000,
                         (items, s, e) =>
@@ -173,7 +173,7 @@ namespace Tool.Handler
                 #endregion
 
                 Obe.Msg(report, Tz.Zt, k++);
-                dym.Mps = resources
+                state.Resources = resources
                     .ToDict(
                         p => Aog.D(Obe.ToLus(p.Url)),
                         p => p,
@@ -183,14 +183,14 @@ namespace Tool.Handler
             #endregion
 
             #region 获取请求日志集合
-            if (dym.Ers == null)
+            if (state.UrlLogs == null)
             {
                 Obe.Msg(report, Tz.Zt, k++);
 
-                var urlLogLists = DaMapper.GetList<Eum>();
+                var urlLogLists = DaMapper.GetList<UrlLog>();
 
                 Obe.Msg(report, Tz.Zt, k++);
-                dym.Ers = urlLogLists.ToDict(
+                state.UrlLogs = urlLogLists.ToDict(
                     p => Aog.D(Obe.ToLus(p.Url)),
                     p => p,
                     true,
@@ -202,15 +202,15 @@ namespace Tool.Handler
         /// <summary>
         /// 设置抓取对象
         /// </summary>
-        /// <param name="dym"></param>
+        /// <param name="state"></param>
         /// <param name="report"></param>
-        private static bool Handler(Action<D22> report, Dym dym)
+        private static bool Handler(Action<Progress> report, CrawlState state)
         {
             #region 获取待爬取集合
-            List<D60> tem;
+            List<CrawlObject> tem;
             if (E.G9 == Dte.G2)
             {
-                tem = dym.Dls
+                tem = state.Objects
                     .Select(p => p.Value)
                     .Where(p =>
                     {
@@ -238,7 +238,7 @@ namespace Tool.Handler
             }
             else if (E.G9 == Dte.G4)
             {
-                tem = dym.Dls
+                tem = state.Objects
                     .Select(p => p.Value)
                     .Where(p =>
                     {
@@ -258,7 +258,7 @@ namespace Tool.Handler
             }
             else
             {
-                var scanEntrances = dym.Dls
+                var scanEntrances = state.Objects
                     .Select(p => p.Value)
                     .Where(p =>
                     {
@@ -285,7 +285,7 @@ namespace Tool.Handler
                 //筛选已下载的 
                 var scanResults = scanEntrances
                     .Join(
-                    dym.Mps,
+                    state.Resources,
                     p => Aog.D(p.ObjectUrl),
                     p => p.Key,
                     (p, q) =>
@@ -319,7 +319,7 @@ namespace Tool.Handler
             #region 抓取对象
 
             var total =
-                dym.Dls.Count(p => p.Value.IsDown);
+                state.Objects.Count(p => p.Value.IsDown);
             var filePath =
                 Obe.ToTempPath(Tem.HTML);
 
@@ -327,14 +327,14 @@ namespace Tool.Handler
             #region 构建抓取任务
             //渲染对象
             var entrances = Obe.ExpList(
-                tem, dym, report, out var renderChilren);
+                tem, state, report, out var renderChilren);
 
             var renderTotal =
                 total + renderChilren.Count;
 
             var renderThreads = Gv.G ? 20 : 10;
 
-            var taskModel1 = new TaskExt.TaskMessage<D60>();
+            var taskModel1 = new TaskExt.TaskMessage<CrawlObject>();
             taskModel1.Start = () =>
             {
                 Obe.Msg(report, string.Format(Tw.Ql,
@@ -349,13 +349,13 @@ namespace Tool.Handler
                     total + t, renderTotal, item.ObjectUrl));
             };
 
-            var taskModel2 = new TaskExt.TaskMessage<D60>();
+            var taskModel2 = new TaskExt.TaskMessage<CrawlObject>();
             taskModel2.Start = () =>
             {
                 Obe.Msg(report, string.Format(
                     Tw.Go,
                     renderTotal
-                    , dym.Dls.Count));
+                    , state.Objects.Count));
             };
             taskModel2.Processed = (id, item, s, t) =>
             {
@@ -365,7 +365,7 @@ namespace Tool.Handler
                     Fj.Tm,
                     renderTotal + s,
                     renderTotal + t,
-                    dym.Dls.Count, url1));
+                    state.Objects.Count, url1));
             };
 
             #endregion
@@ -377,30 +377,30 @@ namespace Tool.Handler
                     if (!Csg.A(item.HttpStatusCode) && Obe.IsHtml(item))
                     {
                         GetPageHyperLink(ref item,
-                            Obe.ReadHtmlSheet<D60>(item));
+                            Obe.ReadHtmlSheet<CrawlObject>(item));
                     }
                 },
                 taskModel1,
-                Cte.Gts(dym));
+                Cte.Gts(state));
 
-            if (Cte.IsCancel(dym))
+            if (Cte.IsCancel(state))
             {
                 return false;
             }
             #endregion
 
             #region 多线程抓取入口列表数据
-            var token = Cte.Gts(dym);
+            var token = Cte.Gts(state);
             var threads = Sdc.A();
             entrances.RunTaskLimited(threads,
                 (id, item) =>
                 {
-                    Cms.Dah<D60>(item, filePath, Gp, report, Tem.HTML);
+                    Cms.Dah<CrawlObject>(item, filePath, Gp, report, Tem.HTML);
                 },
                 taskModel2,
                 token);
 
-            if (Cte.IsCancel(dym))
+            if (Cte.IsCancel(state))
             {
                 return false;
             }
@@ -411,7 +411,7 @@ namespace Tool.Handler
             var after = Z1.Gn.Invoke(Gv.A14);
 
             Sd(tem,
-                dym, report, befor, after);
+                state, report, befor, after);
             #endregion
 
             Obe.Msg(report, Fj.Nm + "\r\n");
@@ -425,20 +425,20 @@ namespace Tool.Handler
         /// 生成子集并写入
         /// </summary>
         /// <param name="lists"></param>
-        /// <param name="dym"></param>
+        /// <param name="state"></param>
         /// <param name="report"></param>
         /// <param name="d"></param>
         /// <param name="n"></param>
-        private static void Sd(List<D60> lists,
-            Dym dym,
-            Action<D22> report,
+        private static void Sd(List<CrawlObject> lists,
+            CrawlState state,
+            Action<Progress> report,
             int d,
             int n)
         {
             #region 收集超链接
             Obe.Msg(report, Fj.Pk ?? "");
 
-            var pageHyperLinks = new List<D7>();
+            var pageHyperLinks = new List<HyperLink>();
             if (E.G9 != Dte.G4)
             {
                 lists.ForEach(item =>
@@ -476,11 +476,11 @@ namespace Tool.Handler
                 .Where(p =>
                 {
                     var url = Aog.D(p.PageHyperLinkToUrl);
-                    if (dym.Dls.ContainsKey(url))
+                    if (state.Objects.ContainsKey(url))
                     {
                         return false;
                     }
-                    if (dym.Ers.ContainsKey(url))
+                    if (state.UrlLogs.ContainsKey(url))
                     {
                         return false;
                     }
@@ -488,14 +488,14 @@ namespace Tool.Handler
                 })
                 .ToList();
 
-            if (Cte.IsCancel(dym))
+            if (Cte.IsCancel(state))
             {
                 return;
             }
             #endregion
 
             #region 生成子集对象
-            var temps = new List<D60>();
+            var temps = new List<CrawlObject>();
             urlDepths
                 .ForBatch(2000,
                 (items, s, e) =>
@@ -504,7 +504,7 @@ namespace Tool.Handler
                         Ce.Mh, s, e, urlDepths.Count));
                     foreach (var link in items)
                     {
-                        var model = new D60
+                        var model = new CrawlObject
                         {
                             PageGuid = Guid.NewGuid(),
                             ObjectUrl = Obe.ToLus(link.PageHyperLinkToUrl),
@@ -517,7 +517,7 @@ namespace Tool.Handler
                         };
 
                         var url = Aog.D(model.ObjectUrl);
-                        if (dym.Mps.TryGetValue(url, out var resource))
+                        if (state.Resources.TryGetValue(url, out var resource))
                         {
                             model.ContentType = resource.ContentType;
                             model.FileCustomType = resource.FileCustomType;
@@ -575,29 +575,29 @@ namespace Tool.Handler
             var k = 1;
             Obe.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
-                , dym.Dls.Count), k++);
+                , state.Objects.Count), k++);
             var fg = Epe
                 .B(
-                Ads(dym.Dls.Select(p => p.Value).ToList(),
+                Ads(state.Objects.Select(p => p.Value).ToList(),
                     d, n, childrens));
-            var dlx = new Dlx();
+            var batch = new WriteBatch();
             if (fg.Count > 0)
             {
                 Obe.Msg(report, string.Format(
                     "{0}{1}", Sn.Hw
-                    , dym.Dls.Count), k++);
-                dlx.A = fg;
+                    , state.Objects.Count), k++);
+                batch.Added = fg;
                 Obe.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
-                , dym.Dls.Count), k++);
+                , state.Objects.Count), k++);
 
                 foreach (
                     var p in fg)
                 {
                     var url = Aog.D(p.ObjectUrl);
-                    if (!dym.Dls.ContainsKey(url))
+                    if (!state.Objects.ContainsKey(url))
                     {
-                        dym.Dls.Add(url, p);
+                        state.Objects.Add(url, p);
                     }
                 }
             }
@@ -608,8 +608,8 @@ namespace Tool.Handler
             {
                 Obe.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
-                , dym.Dls.Count), k++);
-                var rs = new List<D60A>();
+                , state.Objects.Count), k++);
+                var rs = new List<PageLink>();
                 lists
                     .ForEach(p =>
                     {
@@ -620,7 +620,7 @@ namespace Tool.Handler
                             rs.AddRange(p
                                 .PageHyperLinks
                                 .Select(g =>
-                                    new D60A
+                                    new PageLink
                                     {
                                         PageGuid = p.PageGuid,
                                         HyperLink = g.PageHyperLink,
@@ -631,8 +631,8 @@ namespace Tool.Handler
                     });
                 Obe.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
-                , dym.Dls.Count), k++);
-                dlx.C = rs;
+                , state.Objects.Count), k++);
+                batch.Links = rs;
             }
             #endregion
 
@@ -641,7 +641,7 @@ namespace Tool.Handler
             {
                 Obe.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
-                , dym.Dls.Count), k++);
+                , state.Objects.Count), k++);
 
                 lists.ForEach(p =>
                 {
@@ -650,20 +650,20 @@ namespace Tool.Handler
 
                 Obe.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
-                , dym.Dls.Count), k++);
-                dlx.B = lists;
+                , state.Objects.Count), k++);
+                batch.Processed = lists;
             }
             #endregion
 
             #region 父任务写入完
-            if (Cte.IsCancel(dym))
+            if (Cte.IsCancel(state))
             {
                 return;
             }
             #endregion
 
-            Cuh.A<D60>(lists, dym, report, Tem.HTML,
-                    k, dlx, true);
+            Cuh.A<CrawlObject>(lists, state, report, Tem.HTML,
+                    k, batch, true);
         }
 
         /// <summary>
@@ -674,11 +674,11 @@ namespace Tool.Handler
         /// <param name="n"></param>
         /// <param name="current"></param>
         /// <returns></returns>
-        internal static List<D60> Ads(
-            List<D60> allLists
+        internal static List<CrawlObject> Ads(
+            List<CrawlObject> allLists
             , int d
             , int n
-            , List<D60> current)
+            , List<CrawlObject> current)
         {
             var allNums = allLists
                 .Count(model =>
@@ -747,13 +747,13 @@ namespace Tool.Handler
         /// <param name="url"></param>
         /// <param name="realUrl"></param>
         /// <param name="depth"></param>
-        private static D60 AddUrl(string url, string realUrl,
+        private static CrawlObject AddUrl(string url, string realUrl,
             int depth)
         {
             if (E.G9 == Dte.G4)
             {
                 var pageGuid = Guid.NewGuid();
-                var model = new D60
+                var model = new CrawlObject
                 {
                     PageGuid = pageGuid,
                     ObjectUrl = url,
@@ -775,7 +775,7 @@ namespace Tool.Handler
             else
             {
                 var pageGuid = Guid.NewGuid();
-                var model = new D60
+                var model = new CrawlObject
                 {
                     PageGuid = pageGuid,
                     ObjectUrl = url,
@@ -802,8 +802,8 @@ namespace Tool.Handler
         /// <param name="item"></param>
         /// <param name="report"></param>
         /// <returns></returns>
-        private static IRestResponse Gp(D60 item,
-            Action<D22> report)
+        private static IRestResponse Gp(CrawlObject item,
+            Action<Progress> report)
         {
             if (!Gv.A19)
             {
@@ -882,7 +882,7 @@ namespace Tool.Handler
         }
 
         internal static void GetPageHyperLink(
-            ref D60 item, string content)
+            ref CrawlObject item, string content)
         {
             if (item.ObjectUrl.ToUr() != null)
             {
@@ -894,7 +894,7 @@ namespace Tool.Handler
                 item.PageHyperLinks =
                    Fph.GetHyperLinkUrl(
                        false,
-                       new D3
+                       new HtmlPage
                        {
                            Doc = doc,
                            Html = content,

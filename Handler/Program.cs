@@ -24,16 +24,16 @@ namespace Tool.Handler
             E.G9 = (Dte)mode;
             Gv.A13 = depth;
             Gv.A14 = pages;
-            var dym = new Dym();
+            var state = new CrawlState();
             Console.CancelKeyPress += (s, e) =>
             {
                 e.Cancel = true;
-                dym.TokenSource.Cancel();
+                state.TokenSource.Cancel();
             };
 
-            Pah.A(args.Skip(3).ToList(), r => Console.WriteLine(r.Message), 1, dym);
+            Pah.A(args.Skip(3).ToList(), r => Console.WriteLine(r.Message), 1, state);
 
-            foreach (var row in dym.Dls.Values.Where(p => p.IsDown))
+            foreach (var row in state.Objects.Values.Where(p => p.IsDown))
             {
                 Console.WriteLine(row.ObjectUrl);
                 foreach (var url in Phr.GetPageUrl(row).Urls)

@@ -8,7 +8,7 @@ namespace Tool.Models
     /// <summary>
     /// One crawl row.
     /// </summary>
-    public class D60
+    public class CrawlObject
     {
         public Guid PageGuid { get; set; }
         public string ObjectUrl { get; set; }
@@ -28,13 +28,13 @@ namespace Tool.Models
         public string FileExtensionName { get; set; }
         public string FileHeaderName { get; set; }
         public bool IsIframe { get; set; }
-        public List<D7> PageHyperLinks { get; set; }
+        public List<HyperLink> PageHyperLinks { get; set; }
     }
 
     /// <summary>
     /// A link on a page.
     /// </summary>
-    public class D7
+    public class HyperLink
     {
         public string PageHyperLink { get; set; }
         public string PageHyperLinkToUrl { get; set; }
@@ -46,7 +46,7 @@ namespace Tool.Models
     /// <summary>
     /// Page-to-link relation.
     /// </summary>
-    public class D60A
+    public class PageLink
     {
         public Guid PageGuid { get; set; }
         public string HyperLink { get; set; }
@@ -56,7 +56,7 @@ namespace Tool.Models
     /// <summary>
     /// A fetched file on disk.
     /// </summary>
-    public class D33
+    public class Resource
     {
         public string Url { get; set; }
         public string TempPathName { get; set; }
@@ -71,7 +71,7 @@ namespace Tool.Models
     /// <summary>
     /// A failed request.
     /// </summary>
-    public class Eum
+    public class UrlLog
     {
         public string Url { get; set; }
     }
@@ -79,7 +79,7 @@ namespace Tool.Models
     /// <summary>
     /// A page for the scanners.
     /// </summary>
-    public class D3
+    public class HtmlPage
     {
         public HtmlDocument Doc { get; set; }
         public string Html { get; set; }
@@ -91,7 +91,7 @@ namespace Tool.Models
     /// <summary>
     /// What a page uses: absolute URLs, no repeats.
     /// </summary>
-    public class D1
+    public class UsedUrls
     {
         public List<string> Urls { get; set; } = new List<string>();
     }
@@ -99,7 +99,7 @@ namespace Tool.Models
     /// <summary>
     /// One progress report.
     /// </summary>
-    public class D22
+    public class Progress
     {
         public string Message { get; set; }
         public int Step { get; set; }
@@ -108,21 +108,21 @@ namespace Tool.Models
     /// <summary>
     /// One write batch: new rows, rows processed, relations.
     /// </summary>
-    public class Dlx
+    public class WriteBatch
     {
-        public List<D60> A { get; set; }
-        public List<D60> B { get; set; }
-        public List<D60A> C { get; set; }
+        public List<CrawlObject> Added { get; set; }
+        public List<CrawlObject> Processed { get; set; }
+        public List<PageLink> Links { get; set; }
     }
 
     /// <summary>
     /// A crawl in memory.
     /// </summary>
-    public class Dym
+    public class CrawlState
     {
-        public Dictionary<string, D60> Dls { get; set; }
-        public Dictionary<string, D33> Mps { get; set; }
-        public Dictionary<string, Eum> Ers { get; set; }
+        public Dictionary<string, CrawlObject> Objects { get; set; }
+        public Dictionary<string, Resource> Resources { get; set; }
+        public Dictionary<string, UrlLog> UrlLogs { get; set; }
         public CancellationTokenSource TokenSource { get; } = new CancellationTokenSource();
     }
 }

@@ -20,7 +20,7 @@ namespace Tool.Parse
         /// Links of a page: a[href], with area area[href], with frame iframe/frame[src] as IsIframe.
         /// Other hosts only with outer, query strings only with query.
         /// </summary>
-        internal static List<D7> GetHyperLinkUrl(bool outer, D3 page, bool frame, bool area, bool query)
+        internal static List<HyperLink> GetHyperLinkUrl(bool outer, HtmlPage page, bool frame, bool area, bool query)
         {
             var links = Values(page, "a", "href").Select(p => (p, false));
             if (area)
@@ -33,7 +33,7 @@ namespace Tool.Parse
                     .Select(p => (p, true)));
             }
 
-            var result = new List<D7>();
+            var result = new List<HyperLink>();
             foreach (var (link, isIframe) in links)
             {
                 var uri = Resolve(page, link);
@@ -42,7 +42,7 @@ namespace Tool.Parse
                     continue;
                 }
                 var real = uri.GetLeftPart(query ? UriPartial.Query : UriPartial.Path);
-                result.Add(new D7
+                result.Add(new HyperLink
                 {
                     PageHyperLink = link,
                     PageHyperLinkToUrl = Obe.ToLus(real),
@@ -53,17 +53,17 @@ namespace Tool.Parse
             return result;
         }
 
-        internal static void GetLinkUrl(D3 page, ref D1 found)
+        internal static void GetLinkUrl(HtmlPage page, ref UsedUrls found)
         {
             Add(page, found, Values(page, "link", "href"));
         }
 
-        internal static void GetScriptUrl(D3 page, ref D1 found)
+        internal static void GetScriptUrl(HtmlPage page, ref UsedUrls found)
         {
             Add(page, found, Values(page, "script", "src"));
         }
 
-        internal static void GetPictureUrl(D3 page, ref D1 found)
+        internal static void GetPictureUrl(HtmlPage page, ref UsedUrls found)
         {
             Add(page, found, Values(page, "img", "src"));
         }
@@ -71,14 +71,14 @@ namespace Tool.Parse
         /// <summary>
         /// Each URL of img and source srcset.
         /// </summary>
-        internal static void GetPictureUrlSrcset(D3 page, ref D1 found)
+        internal static void GetPictureUrlSrcset(HtmlPage page, ref UsedUrls found)
         {
             Add(page, found, Values(page, "img", "srcset").Concat(Values(page, "source", "srcset"))
                 .SelectMany(p => p.Split(','))
                 .Select(p => p.Trim().Split(' ')[0]));
         }
 
-        internal static void GetFlashUrl(D3 page, ref D1 found)
+        internal static void GetFlashUrl(HtmlPage page, ref UsedUrls found)
         {
             Add(page, found, Values(page, "embed", "src").Concat(Values(page, "object", "data")));
         }
@@ -86,7 +86,7 @@ namespace Tool.Parse
         /// <summary>
         /// a[href] with a file extension of E.G5.
         /// </summary>
-        internal static void GetFileUrl(D3 page, ref D1 found)
+        internal static void GetFileUrl(HtmlPage page, ref UsedUrls found)
         {
             Add(page, found, Values(page, "a", "href")
                 .Where(p => E.G5.Contains(Obe.GetUrlExtension(Resolve(page, p)?.AbsolutePath ?? ""))));
@@ -95,7 +95,7 @@ namespace Tool.Parse
         /// <summary>
         /// Each url(...) of the style blocks, with inline of the style attributes too.
         /// </summary>
-        internal static void GetCssDocUrl(D3 page, ref D1 found, bool inline)
+        internal static void GetCssDocUrl(HtmlPage page, ref UsedUrls found, bool inline)
         {
             var sheets = page.Doc.DocumentNode.Descendants("style").Select(p => p.InnerText);
             if (inline)
@@ -114,14 +114,14 @@ namespace Tool.Parse
         /// <summary>
         /// a[href] whose query names a file of E.G5 (down.php?f=a.zip).
         /// </summary>
-        internal static void GetFileQueryLink(D3 page, ref D1 found)
+        internal static void GetFileQueryLink(HtmlPage page, ref UsedUrls found)
         {
             Add(page, found, Values(page, "a", "href")
                 .Where(p => (Resolve(page, p)?.Query ?? "").TrimStart('?').Split('&')
                     .Any(q => E.G5.Contains(Obe.GetUrlExtension(q.Substring(q.IndexOf('=') + 1))))));
         }
 
-        private static IEnumerable<string> Values(D3 page, string tag, string attribute)
+        private static IEnumerable<string> Values(HtmlPage page, string tag, string attribute)
         {
             return page.Doc.DocumentNode.Descendants(tag)
                 .Where(p => p.Attributes[attribute] != null)
@@ -131,12 +131,12 @@ namespace Tool.Parse
         /// <summary>
         /// Absolute http(s) URL on the page's address, else null.
         /// </summary>
-        private static Uri Resolve(D3 page, string link)
+        private static Uri Resolve(HtmlPage page, string link)
         {
             return Uri.TryCreate(page.ResUri, link, out var uri) ? uri.AbsoluteUri.ToUr() : null;
         }
 
-        private static void Add(D3 page, D1 found, IEnumerable<string> links)
+        private static void Add(HtmlPage page, UsedUrls found, IEnumerable<string> links)
         {
             foreach (var link in links)
             {

@@ -6,11 +6,11 @@ namespace Tool.Parse {
         static bool? IsR { get; set; }
 
         /// <summary>
-        /// Each enabled scanner adds its finds to the same D1. Any failed precondition returns an
-        /// empty D1, never null.
+        /// Each enabled scanner adds its finds to the same UsedUrls. Any failed precondition
+        /// returns an empty UsedUrls, never null.
         /// </summary>
-        internal static D1 GetPageUrl(D60 model) {
-            D1 model_2 = new D1();
+        internal static UsedUrls GetPageUrl(CrawlObject model) {
+            UsedUrls model_2 = new UsedUrls();
 
             if (!Ndf.G.IsDf) return model_2;
 
@@ -23,7 +23,7 @@ namespace Tool.Parse {
             var doc = Obe.AsHtmlDocument(html);
             if (doc == null) return model_2;
 
-            D3 exmodel = new D3 {
+            HtmlPage exmodel = new HtmlPage {
                 Doc = doc,
                 Html = html,
                 Guid = model.PageGuid,

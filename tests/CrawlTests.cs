@@ -30,19 +30,19 @@ namespace Tool.Tests
             });
         }
 
-        private static Dym Crawl(Dte mode, params string[] urls)
+        private static CrawlState Crawl(Dte mode, params string[] urls)
         {
             E.G9 = mode;
             Gv.A13 = 2;
             Gv.A14 = 10;
-            var dym = new Dym();
-            Pah.A(urls.ToList(), null, 1, dym);
-            return dym;
+            var state = new CrawlState();
+            Pah.A(urls.ToList(), null, 1, state);
+            return state;
         }
 
-        private static Dictionary<string, D60> Rows(Site site)
+        private static Dictionary<string, CrawlObject> Rows(Site site)
         {
-            return new DtDa().GetList<D60>().ToDictionary(p => p.ObjectUrl.Replace(site.Root, ""));
+            return new DtDa().GetList<CrawlObject>().ToDictionary(p => p.ObjectUrl.Replace(site.Root, ""));
         }
 
         [Fact]
@@ -65,9 +65,9 @@ namespace Tool.Tests
             Assert.Equal(3, rows["f.zip"].FileCustomType);
             Assert.False(rows["s.css"].IsDown);
             Assert.Equal(4, site.Hits);
-            Assert.Contains(new DtDa().GetList<D60A>(),
+            Assert.Contains(new DtDa().GetList<PageLink>(),
                 p => p.PageGuid == rows["index.html"].PageGuid && p.ToUrl == site.Root + "f.zip");
-            Assert.Equal(4, new DmDa().GetList<D33>().Count);
+            Assert.Equal(4, new DmDa().GetList<Resource>().Count);
         }
 
         [Fact]
@@ -124,11 +124,11 @@ namespace Tool.Tests
                 ["/c.html"] = (Html, "c")
             });
             E.G9 = Dte.G6;
-            var dym = new Dym();
-            Pah.A(new List<string> { site.Root + "c.html" }, null, 1, dym);
-            Pah.A(new List<string> { site.Root + "index.html", site.Root + "my%20page.html" }, null, 1, dym);
+            var state = new CrawlState();
+            Pah.A(new List<string> { site.Root + "c.html" }, null, 1, state);
+            Pah.A(new List<string> { site.Root + "index.html", site.Root + "my%20page.html" }, null, 1, state);
 
-            Assert.Single(new DtDa().GetList<D60>(), p => p.ObjectUrl == site.Root + "my%20page.html");
+            Assert.Single(new DtDa().GetList<CrawlObject>(), p => p.ObjectUrl == site.Root + "my%20page.html");
             Assert.Equal(3, site.Hits);
         }
 
@@ -138,9 +138,9 @@ namespace Tool.Tests
             Site.NewStore();
             using var site = NewSite();
             E.G9 = Dte.G6;
-            var dym = new Dym();
-            dym.TokenSource.Cancel();
-            Pah.A(new List<string> { site.Root + "index.html" }, null, 1, dym);
+            var state = new CrawlState();
+            state.TokenSource.Cancel();
+            Pah.A(new List<string> { site.Root + "index.html" }, null, 1, state);
 
             Assert.Equal(0, site.Hits);
         }
@@ -153,12 +153,12 @@ namespace Tool.Tests
             var silent = "http://127.0.0.1:" + Site.FreePort() + "/";
             Crawl(Dte.G6, site.Root + "missing.html", silent);
 
-            var rows = new DtDa().GetList<D60>();
+            var rows = new DtDa().GetList<CrawlObject>();
             Assert.Equal(2, rows.Count);
             Assert.Equal(404, rows.Single(p => p.ObjectUrl == site.Root + "missing.html").HttpStatusCode);
             Assert.Equal(0, rows.Single(p => p.ObjectUrl == silent).HttpStatusCode);
             Assert.All(rows, p => Assert.Equal(0, p.FileCustomType));
-            Assert.Equal(2, new DmDa().GetList<Eum>().Count);
+            Assert.Equal(2, new DmDa().GetList<UrlLog>().Count);
         }
 
         [Fact]
@@ -175,15 +175,15 @@ namespace Tool.Tests
         [Fact]
         public void AdsKeepsTheDepthAndPageBudgetIframesAndFilesOnlyWhenRecorded()
         {
-            D60 Row(int type, int depth, bool iframe = false) =>
-                new D60 { FileCustomType = type, Depth = depth, IsIframe = iframe };
-            var known = new List<D60> { Row(1, 1) };
+            CrawlObject Row(int type, int depth, bool iframe = false) =>
+                new CrawlObject { FileCustomType = type, Depth = depth, IsIframe = iframe };
+            var known = new List<CrawlObject> { Row(1, 1) };
             var page = Row(4, 2);
             var deep = Row(1, 3);
             var frame = Row(1, 3, true);
             var sheet = Row(2, 3);
             var file = Row(3, 3);
-            var current = new List<D60> { page, deep, frame, sheet, file };
+            var current = new List<CrawlObject> { page, deep, frame, sheet, file };
 
             Assert.Equal(new[] { frame, page, sheet, file }, Pah.Ads(known, 2, 3, current));
             Assert.Equal(new[] { frame, sheet, file }, Pah.Ads(known, 2, 2, current));

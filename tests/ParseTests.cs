@@ -12,10 +12,10 @@ namespace Tool.Tests
     {
         private const string Page = "http://example.test/dir/page.html";
 
-        private static D60 StoredPage(string html, int type = 1)
+        private static CrawlObject StoredPage(string html, int type = 1)
         {
             Site.NewStore();
-            var row = new D60
+            var row = new CrawlObject
             {
                 PageGuid = Guid.NewGuid(),
                 ObjectUrl = Page,
