@@ -31,12 +31,12 @@ namespace Tool.Handler
                 state.TokenSource.Cancel();
             };
 
-            Pah.A(args.Skip(3).ToList(), r => Console.WriteLine(r.Message), 1, state);
+            Crawler.Run(args.Skip(3).ToList(), r => Console.WriteLine(r.Message), 1, state);
 
             foreach (var row in state.Objects.Values.Where(p => p.IsDown))
             {
                 Console.WriteLine(row.ObjectUrl);
-                foreach (var url in Phr.GetPageUrl(row).Urls)
+                foreach (var url in PageScanner.GetPageUrl(row).Urls)
                 {
                     Console.WriteLine("    " + url);
                 }

@@ -36,7 +36,7 @@ namespace Tool.Tests
             Gv.A13 = 2;
             Gv.A14 = 10;
             var state = new CrawlState();
-            Pah.A(urls.ToList(), null, 1, state);
+            Crawler.Run(urls.ToList(), null, 1, state);
             return state;
         }
 
@@ -125,8 +125,8 @@ namespace Tool.Tests
             });
             E.G9 = Dte.G6;
             var state = new CrawlState();
-            Pah.A(new List<string> { site.Root + "c.html" }, null, 1, state);
-            Pah.A(new List<string> { site.Root + "index.html", site.Root + "my%20page.html" }, null, 1, state);
+            Crawler.Run(new List<string> { site.Root + "c.html" }, null, 1, state);
+            Crawler.Run(new List<string> { site.Root + "index.html", site.Root + "my%20page.html" }, null, 1, state);
 
             Assert.Single(new DtDa().GetList<CrawlObject>(), p => p.ObjectUrl == site.Root + "my%20page.html");
             Assert.Equal(3, site.Hits);
@@ -140,7 +140,7 @@ namespace Tool.Tests
             E.G9 = Dte.G6;
             var state = new CrawlState();
             state.TokenSource.Cancel();
-            Pah.A(new List<string> { site.Root + "index.html" }, null, 1, state);
+            Crawler.Run(new List<string> { site.Root + "index.html" }, null, 1, state);
 
             Assert.Equal(0, site.Hits);
         }
@@ -173,7 +173,7 @@ namespace Tool.Tests
         }
 
         [Fact]
-        public void AdsKeepsTheDepthAndPageBudgetIframesAndFilesOnlyWhenRecorded()
+        public void FilterToAddKeepsTheDepthAndPageBudgetIframesAndFilesOnlyWhenRecorded()
         {
             CrawlObject Row(int type, int depth, bool iframe = false) =>
                 new CrawlObject { FileCustomType = type, Depth = depth, IsIframe = iframe };
@@ -185,12 +185,12 @@ namespace Tool.Tests
             var file = Row(3, 3);
             var current = new List<CrawlObject> { page, deep, frame, sheet, file };
 
-            Assert.Equal(new[] { frame, page, sheet, file }, Pah.Ads(known, 2, 3, current));
-            Assert.Equal(new[] { frame, sheet, file }, Pah.Ads(known, 2, 2, current));
+            Assert.Equal(new[] { frame, page, sheet, file }, Crawler.FilterToAdd(known, 2, 3, current));
+            Assert.Equal(new[] { frame, sheet, file }, Crawler.FilterToAdd(known, 2, 2, current));
             Ind.C.J8 = false;
             try
             {
-                Assert.Equal(new[] { frame, page, sheet }, Pah.Ads(known, 2, 3, current));
+                Assert.Equal(new[] { frame, page, sheet }, Crawler.FilterToAdd(known, 2, 3, current));
             }
             finally
             {

@@ -44,21 +44,21 @@ namespace Tool.Tests
             var expected = new[] { "s.css", "app.js", "img/p.png", "img/p2.png", "img/p3.png", "m.swf",
                 "o.swf", "f.zip", "img/bg.png", "img/div.png", "down.php?f=a.zip" };
 
-            Assert.Equal(expected.Select(p => "http://example.test/dir/" + p), Phr.GetPageUrl(row).Urls);
+            Assert.Equal(expected.Select(p => "http://example.test/dir/" + p), PageScanner.GetPageUrl(row).Urls);
             Gv.A19 = false;
-            Assert.DoesNotContain("http://example.test/dir/img/p2.png", Phr.GetPageUrl(row).Urls);
+            Assert.DoesNotContain("http://example.test/dir/img/p2.png", PageScanner.GetPageUrl(row).Urls);
         }
 
         [Fact]
         public void GetPageUrlFindsNothingWithoutAPageToScan()
         {
-            Assert.Empty(Phr.GetPageUrl(StoredPage("<img src='a.png'>", 2)).Urls);
-            Assert.Empty(Phr.GetPageUrl(StoredPage(null)).Urls);
-            Assert.Empty(Phr.GetPageUrl(StoredPage(" \n")).Urls);
+            Assert.Empty(PageScanner.GetPageUrl(StoredPage("<img src='a.png'>", 2)).Urls);
+            Assert.Empty(PageScanner.GetPageUrl(StoredPage(null)).Urls);
+            Assert.Empty(PageScanner.GetPageUrl(StoredPage(" \n")).Urls);
             Ndf.G.IsDf = false;
             try
             {
-                Assert.Empty(Phr.GetPageUrl(StoredPage("<img src='a.png'>")).Urls);
+                Assert.Empty(PageScanner.GetPageUrl(StoredPage("<img src='a.png'>")).Urls);
             }
             finally
             {

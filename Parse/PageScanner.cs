@@ -2,7 +2,7 @@ using Tool.Common;
 using Tool.Models;
 
 namespace Tool.Parse {
-    abstract class Phr {
+    abstract class PageScanner {
         static bool? IsR { get; set; }
 
         /// <summary>
@@ -10,20 +10,20 @@ namespace Tool.Parse {
         /// returns an empty UsedUrls, never null.
         /// </summary>
         internal static UsedUrls GetPageUrl(CrawlObject model) {
-            UsedUrls model_2 = new UsedUrls();
+            UsedUrls found = new UsedUrls();
 
-            if (!Ndf.G.IsDf) return model_2;
+            if (!Ndf.G.IsDf) return found;
 
             // Only pages with FileCustomType 1 are scanned.
-            if (model.FileCustomType != 1) return model_2;
+            if (model.FileCustomType != 1) return found;
 
             string html = Obe.ReadHtmlSheet(model);
-            if (string.IsNullOrWhiteSpace(html)) return model_2;
+            if (string.IsNullOrWhiteSpace(html)) return found;
 
             var doc = Obe.AsHtmlDocument(html);
-            if (doc == null) return model_2;
+            if (doc == null) return found;
 
-            HtmlPage exmodel = new HtmlPage {
+            HtmlPage page = new HtmlPage {
                 Doc = doc,
                 Html = html,
                 Guid = model.PageGuid,
@@ -32,39 +32,39 @@ namespace Tool.Parse {
             };
 
             if (Ndf.G.A2) {
-                Fph.GetLinkUrl(exmodel, ref model_2);
+                UrlFinder.GetLinkUrl(page, ref found);
             }
 
             if (Ndf.G.A3) {
-                Fph.GetScriptUrl(exmodel, ref model_2);
+                UrlFinder.GetScriptUrl(page, ref found);
             }
 
             if (Ndf.G.IsPi) {
-                Fph.GetPictureUrl(exmodel, ref model_2);
+                UrlFinder.GetPictureUrl(page, ref found);
                 // Srcset scanning needs both IsPi and Gv.A19.
                 if (Gv.A19)
-                    Fph.GetPictureUrlSrcset(exmodel, ref model_2);
+                    UrlFinder.GetPictureUrlSrcset(page, ref found);
             }
 
             if (!IsR.HasValue) {
                 IsR = true;
-                if (IsR == false) { Loh.Log(Sg.Hw); return model_2; }
+                if (IsR == false) { Loh.Log(Sg.Hw); return found; }
             }
 
             if (Ndf.G.A5) {
-                Fph.GetFlashUrl(exmodel, ref model_2);
+                UrlFinder.GetFlashUrl(page, ref found);
             }
 
             if (Ndf.G.A6) {
-                Fph.GetFileUrl(exmodel, ref model_2);
+                UrlFinder.GetFileUrl(page, ref found);
             }
 
             // CSS document and file query link scanning always runs, whatever the Ndf.G flags.
-            Fph.GetCssDocUrl(exmodel, ref model_2, Ndf.B);
+            UrlFinder.GetCssDocUrl(page, ref found, Ndf.B);
 
-            Fph.GetFileQueryLink(exmodel, ref model_2);
+            UrlFinder.GetFileQueryLink(page, ref found);
 
-            return model_2;
+            return found;
         }
     }
 }

@@ -4,8 +4,8 @@ using ExCSS;
 using Tool.Common;
 
 namespace Tool.Parse {
-    static class Pen {
-        internal static string Csc(string s) {
+    static class CssParser {
+        internal static string CleanCss(string s) {
             return RegCss.Replace(s, "").Trim(new[] { ' ', '\t', '\r', '\n' });
         }
 
@@ -22,7 +22,7 @@ namespace Tool.Parse {
             StylesheetParser parser = new StylesheetParser();
             try {
                 // Cleaning sits inside the try, so its failures also return false.
-                sheet = parser.Parse(Csc(css));
+                sheet = parser.Parse(CleanCss(css));
                 return true;
             } catch (Exception) {
                 sheet = new StylesheetParser().Parse("");

@@ -15,7 +15,7 @@ using System.Security.Cryptography;
 
 namespace Tool.Handler
 {
-    internal class Pah
+    internal class Crawler
     {
         private static readonly DtDa Da = new DtDa();
 
@@ -23,10 +23,10 @@ namespace Tool.Handler
 
         #region 公共方法
 
-        internal static void A(
+        internal static void Run(
              List<string> urls,
              Action<Progress> report,
-             int d,
+             int depth,
              CrawlState state
             )
         {
@@ -50,13 +50,13 @@ namespace Tool.Handler
                 .ForEach(u =>
                 {
                     u = u.B(out var realUrl);
-                    var model = AddUrl(u, realUrl, d);
+                    var model = AddUrl(u, realUrl, depth);
                     allUrlLists.Add(model);
                 });
             #endregion
 
             #region 初始化数据
-            Rd(state, report, allUrlLists);
+            InitState(state, report, allUrlLists);
             #endregion
 
             #region 循环抓取对象
@@ -104,7 +104,7 @@ namespace Tool.Handler
         /// <param name="state"></param>
         /// <param name="report"></param>
         /// <param name="allUrlLists"></param>
-        private static void Rd(CrawlState state
+        private static void InitState(CrawlState state
             , Action<Progress> report
             , List<CrawlObject> allUrlLists)
         {
@@ -154,11 +154,11 @@ namespace Tool.Handler
                             Obe.Msg(report, string.Format(Tw.Ps, s, e, resources.Count));
                             foreach (var item in items)
                             {
-                                var s1path =
+                                var path =
                                     E.D5
                                     + item.TempPathName
                                     + item.TempFileName;
-                                if (!File.Exists(s1path))
+                                if (!File.Exists(path))
                                 {
                                     remove.Add(item);
                                 }
@@ -207,10 +207,10 @@ namespace Tool.Handler
         private static bool Handler(Action<Progress> report, CrawlState state)
         {
             #region 获取待爬取集合
-            List<CrawlObject> tem;
+            List<CrawlObject> pending;
             if (E.G9 == Dte.G2)
             {
-                tem = state.Objects
+                pending = state.Objects
                     .Select(p => p.Value)
                     .Where(p =>
                     {
@@ -238,7 +238,7 @@ namespace Tool.Handler
             }
             else if (E.G9 == Dte.G4)
             {
-                tem = state.Objects
+                pending = state.Objects
                     .Select(p => p.Value)
                     .Where(p =>
                     {
@@ -298,16 +298,16 @@ namespace Tool.Handler
 
                 if (scanResults.Count > 0)
                 {
-                    tem = scanResults;
+                    pending = scanResults;
                 }
                 else
                 {
                     //全新抓取
-                    tem = scanEntrances.Take(200).ToList();
+                    pending = scanEntrances.Take(200).ToList();
                 }
             }
 
-            if (tem.Count == 0)
+            if (pending.Count == 0)
             {
                 Obe.Msg(report, Fj.Ib
                                 + d(""));
@@ -327,20 +327,20 @@ namespace Tool.Handler
             #region 构建抓取任务
             //渲染对象
             var entrances = Obe.ExpList(
-                tem, state, report, out var renderChilren);
+                pending, state, report, out var renderChilren);
 
             var renderTotal =
                 total + renderChilren.Count;
 
             var renderThreads = Gv.G ? 20 : 10;
 
-            var taskModel1 = new TaskExt.TaskMessage<CrawlObject>();
-            taskModel1.Start = () =>
+            var renderMessage = new TaskExt.TaskMessage<CrawlObject>();
+            renderMessage.Start = () =>
             {
                 Obe.Msg(report, string.Format(Tw.Ql,
                     total, renderTotal));
             };
-            taskModel1.Processed = (id, item, s, t) =>
+            renderMessage.Processed = (id, item, s, t) =>
             {
                 Obe.Msg(report, string.Format(
                     "{0}{1}~{2}/{3}：{4}",
@@ -349,23 +349,23 @@ namespace Tool.Handler
                     total + t, renderTotal, item.ObjectUrl));
             };
 
-            var taskModel2 = new TaskExt.TaskMessage<CrawlObject>();
-            taskModel2.Start = () =>
+            var fetchMessage = new TaskExt.TaskMessage<CrawlObject>();
+            fetchMessage.Start = () =>
             {
                 Obe.Msg(report, string.Format(
                     Tw.Go,
                     renderTotal
                     , state.Objects.Count));
             };
-            taskModel2.Processed = (id, item, s, t) =>
+            fetchMessage.Processed = (id, item, s, t) =>
             {
-                var url1 = item.ObjectUrl.Bn(item.ObjectUrlReal);
+                var url = item.ObjectUrl.Bn(item.ObjectUrlReal);
                 Obe.Msg(report, string.Format(
                     "{0}{1}~{2}/{3}：{4}",
                     Fj.Tm,
                     renderTotal + s,
                     renderTotal + t,
-                    state.Objects.Count, url1));
+                    state.Objects.Count, url));
             };
 
             #endregion
@@ -380,7 +380,7 @@ namespace Tool.Handler
                             Obe.ReadHtmlSheet<CrawlObject>(item));
                     }
                 },
-                taskModel1,
+                renderMessage,
                 Cte.Gts(state));
 
             if (Cte.IsCancel(state))
@@ -395,9 +395,9 @@ namespace Tool.Handler
             entrances.RunTaskLimited(threads,
                 (id, item) =>
                 {
-                    Cms.Dah<CrawlObject>(item, filePath, Gp, report, Tem.HTML);
+                    Cms.Dah<CrawlObject>(item, filePath, Fetch, report, Tem.HTML);
                 },
-                taskModel2,
+                fetchMessage,
                 token);
 
             if (Cte.IsCancel(state))
@@ -407,11 +407,11 @@ namespace Tool.Handler
             #endregion
 
             #region 渲染数据队列
-            var befor = Z1.Gd.Invoke(Gv.A13);
-            var after = Z1.Gn.Invoke(Gv.A14);
+            var maxDepth = Z1.Gd.Invoke(Gv.A13);
+            var maxPages = Z1.Gn.Invoke(Gv.A14);
 
-            Sd(tem,
-                state, report, befor, after);
+            WriteChildren(pending,
+                state, report, maxDepth, maxPages);
             #endregion
 
             Obe.Msg(report, Fj.Nm + "\r\n");
@@ -427,13 +427,13 @@ namespace Tool.Handler
         /// <param name="lists"></param>
         /// <param name="state"></param>
         /// <param name="report"></param>
-        /// <param name="d"></param>
-        /// <param name="n"></param>
-        private static void Sd(List<CrawlObject> lists,
+        /// <param name="maxDepth"></param>
+        /// <param name="maxPages"></param>
+        private static void WriteChildren(List<CrawlObject> lists,
             CrawlState state,
             Action<Progress> report,
-            int d,
-            int n)
+            int maxDepth,
+            int maxPages)
         {
             #region 收集超链接
             Obe.Msg(report, Fj.Pk ?? "");
@@ -576,23 +576,23 @@ namespace Tool.Handler
             Obe.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
                 , state.Objects.Count), k++);
-            var fg = Epe
+            var added = Epe
                 .B(
-                Ads(state.Objects.Select(p => p.Value).ToList(),
-                    d, n, childrens));
+                FilterToAdd(state.Objects.Select(p => p.Value).ToList(),
+                    maxDepth, maxPages, childrens));
             var batch = new WriteBatch();
-            if (fg.Count > 0)
+            if (added.Count > 0)
             {
                 Obe.Msg(report, string.Format(
                     "{0}{1}", Sn.Hw
                     , state.Objects.Count), k++);
-                batch.Added = fg;
+                batch.Added = added;
                 Obe.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
                 , state.Objects.Count), k++);
 
                 foreach (
-                    var p in fg)
+                    var p in added)
                 {
                     var url = Aog.D(p.ObjectUrl);
                     if (!state.Objects.ContainsKey(url))
@@ -609,7 +609,7 @@ namespace Tool.Handler
                 Obe.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
                 , state.Objects.Count), k++);
-                var rs = new List<PageLink>();
+                var relations = new List<PageLink>();
                 lists
                     .ForEach(p =>
                     {
@@ -617,7 +617,7 @@ namespace Tool.Handler
                         if (p.PageHyperLinks != null &&
                             p.PageHyperLinks.Count > 0)
                         {
-                            rs.AddRange(p
+                            relations.AddRange(p
                                 .PageHyperLinks
                                 .Select(g =>
                                     new PageLink
@@ -632,7 +632,7 @@ namespace Tool.Handler
                 Obe.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
                 , state.Objects.Count), k++);
-                batch.Links = rs;
+                batch.Links = relations;
             }
             #endregion
 
@@ -670,14 +670,14 @@ namespace Tool.Handler
         /// 筛选待添加的对象
         /// </summary>
         /// <param name="allLists"></param>
-        /// <param name="d"></param>
-        /// <param name="n"></param>
+        /// <param name="maxDepth"></param>
+        /// <param name="maxPages"></param>
         /// <param name="current"></param>
         /// <returns></returns>
-        internal static List<CrawlObject> Ads(
+        internal static List<CrawlObject> FilterToAdd(
             List<CrawlObject> allLists
-            , int d
-            , int n
+            , int maxDepth
+            , int maxPages
             , List<CrawlObject> current)
         {
             var allNums = allLists
@@ -685,7 +685,7 @@ namespace Tool.Handler
                     model.FileCustomType == 01
                     || model.FileCustomType == 04);
 
-            var excNums = n - allNums;
+            var excNums = maxPages - allNums;
 
             var lists = current
                 .Where(p =>
@@ -703,7 +703,7 @@ namespace Tool.Handler
                 .OrderByDescending(p => p.IsIframe)
                 .ThenBy(p => p.FileCustomType)
                 .Where(p => p.IsIframe
-                || p.Depth <= d)
+                || p.Depth <= maxDepth)
                 .ToList();
             if (lists.Count > excNums)
             {
@@ -802,7 +802,7 @@ namespace Tool.Handler
         /// <param name="item"></param>
         /// <param name="report"></param>
         /// <returns></returns>
-        private static IRestResponse Gp(CrawlObject item,
+        private static IRestResponse Fetch(CrawlObject item,
             Action<Progress> report)
         {
             if (!Gv.A19)
@@ -892,7 +892,7 @@ namespace Tool.Handler
                     return;
                 }
                 item.PageHyperLinks =
-                   Fph.GetHyperLinkUrl(
+                   UrlFinder.GetHyperLinkUrl(
                        false,
                        new HtmlPage
                        {

@@ -12,7 +12,7 @@ namespace Tool.Parse
     /// <summary>
     /// Finds what a page links to and uses.
     /// </summary>
-    static class Fph
+    static class UrlFinder
     {
         private static readonly Regex CssUrl = new Regex("url\\(\"([^\"]*)\"\\)");
 
