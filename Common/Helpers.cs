@@ -5,42 +5,42 @@ using Tool.Models;
 
 namespace Tool.Common
 {
-    public static class Aog
+    public static class UrlKey
     {
         /// <summary>
         /// Dictionary key: the URL with %-escapes decoded.
         /// </summary>
-        public static string D(string url)
+        public static string Of(string url)
         {
             return Uri.UnescapeDataString(url);
         }
     }
 
-    public static class Csg
+    public static class HttpStatus
     {
         /// <summary>
         /// True for a failure: no answer, below 200, 400 up.
         /// </summary>
-        public static bool A(int code)
+        public static bool IsFailed(int code)
         {
             return code < 200 || code >= 400;
         }
     }
 
-    public static class Cte
+    public static class Cancellation
     {
         public static bool IsCancel(CrawlState state)
         {
             return state.TokenSource.IsCancellationRequested;
         }
 
-        public static CancellationToken Gts(CrawlState state)
+        public static CancellationToken GetToken(CrawlState state)
         {
             return state.TokenSource.Token;
         }
     }
 
-    public static class Loh
+    public static class Logger
     {
         public static void Log(string text)
         {
@@ -48,19 +48,19 @@ namespace Tool.Common
         }
     }
 
-    public static class Epe
+    public static class TempFiles
     {
         /// <summary>
         /// Names each row without a file after its PageGuid, under the page folder.
         /// </summary>
-        public static List<CrawlObject> B(List<CrawlObject> rows)
+        public static List<CrawlObject> Assign(List<CrawlObject> rows)
         {
             foreach (var row in rows)
             {
                 if (string.IsNullOrEmpty(row.TempFileName))
                 {
                     row.TempFileName = row.PageGuid.ToString();
-                    row.TempFilePath = Obe.ToTempPath(Tem.HTML);
+                    row.TempFilePath = Helper.ToTempPath(Tem.HTML);
                 }
             }
             return rows;

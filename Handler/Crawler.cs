@@ -17,9 +17,9 @@ namespace Tool.Handler
 {
     internal class Crawler
     {
-        private static readonly DtDa Da = new DtDa();
+        private static readonly DataStore Da = new DataStore();
 
-        private static readonly DmDa DaMapper = new DmDa();
+        private static readonly MapperStore DaMapper = new MapperStore();
 
         #region 公共方法
 
@@ -31,7 +31,7 @@ namespace Tool.Handler
             )
         {
             #region 获取待爬取Url集合
-            Obe.Msg(report, Fj.On);
+            Helper.Msg(report, Fj.On);
 
             var urlTemps = new List<string>();
             urlTemps.AddRange(urls);
@@ -49,7 +49,7 @@ namespace Tool.Handler
             urlLists
                 .ForEach(u =>
                 {
-                    u = u.B(out var realUrl);
+                    u = u.ToLowerUrl(out var realUrl);
                     var model = AddUrl(u, realUrl, depth);
                     allUrlLists.Add(model);
                 });
@@ -62,7 +62,7 @@ namespace Tool.Handler
             #region 循环抓取对象
             do
             {
-                if (Cte.IsCancel(state))
+                if (Cancellation.IsCancel(state))
                 {
                     break;
                 }
@@ -112,14 +112,14 @@ namespace Tool.Handler
             #region 获取状态数据
             if (state.Objects == null)
             {
-                Obe.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, Tz.Zt, k++);
 
                 var storyLists = Da
                     .GetList<CrawlObject>();
 
-                Obe.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, Tz.Zt, k++);
                 state.Objects = storyLists.ToDict(
-                    p => Aog.D(Obe.ToLus(p.ObjectUrl)),
+                    p => UrlKey.Of(Helper.ToLowerUrl(p.ObjectUrl)),
                     p => p,
                     true,
                     null);
@@ -128,7 +128,7 @@ namespace Tool.Handler
             {
                 foreach (var p in allUrlLists)
                 {
-                    var url = Aog.D(Obe.ToLus(p.ObjectUrl));
+                    var url = UrlKey.Of(Helper.ToLowerUrl(p.ObjectUrl));
                     if (!state.Objects.ContainsKey(url))
                     {
                         state.Objects.Add(url, p);
@@ -140,7 +140,7 @@ namespace Tool.Handler
             #region 获取资源集合
             if (state.Resources == null)
             {
-                Obe.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, Tz.Zt, k++);
 
                 var resources = DaMapper.GetList<Resource>();
                 #region 批量验证文件存在性
@@ -151,7 +151,7 @@ namespace Tool.Handler
                         .ForBatch(2000,
                         (items, s, e) =>
                         {
-                            Obe.Msg(report, string.Format(Tw.Ps, s, e, resources.Count));
+                            Helper.Msg(report, string.Format(Tw.Ps, s, e, resources.Count));
                             foreach (var item in items)
                             {
                                 var path =
@@ -172,10 +172,10 @@ namespace Tool.Handler
                 }
                 #endregion
 
-                Obe.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, Tz.Zt, k++);
                 state.Resources = resources
                     .ToDict(
-                        p => Aog.D(Obe.ToLus(p.Url)),
+                        p => UrlKey.Of(Helper.ToLowerUrl(p.Url)),
                         p => p,
                         true,
                         null);
@@ -185,13 +185,13 @@ namespace Tool.Handler
             #region 获取请求日志集合
             if (state.UrlLogs == null)
             {
-                Obe.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, Tz.Zt, k++);
 
                 var urlLogLists = DaMapper.GetList<UrlLog>();
 
-                Obe.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, Tz.Zt, k++);
                 state.UrlLogs = urlLogLists.ToDict(
-                    p => Aog.D(Obe.ToLus(p.Url)),
+                    p => UrlKey.Of(Helper.ToLowerUrl(p.Url)),
                     p => p,
                     true,
                     null);
@@ -286,7 +286,7 @@ namespace Tool.Handler
                 var scanResults = scanEntrances
                     .Join(
                     state.Resources,
-                    p => Aog.D(p.ObjectUrl),
+                    p => UrlKey.Of(p.ObjectUrl),
                     p => p.Key,
                     (p, q) =>
                     {
@@ -309,7 +309,7 @@ namespace Tool.Handler
 
             if (pending.Count == 0)
             {
-                Obe.Msg(report, Fj.Ib
+                Helper.Msg(report, Fj.Ib
                                 + d(""));
                 Thread.Sleep(1000);
                 return false;
@@ -321,12 +321,12 @@ namespace Tool.Handler
             var total =
                 state.Objects.Count(p => p.Value.IsDown);
             var filePath =
-                Obe.ToTempPath(Tem.HTML);
+                Helper.ToTempPath(Tem.HTML);
 
 
             #region 构建抓取任务
             //渲染对象
-            var entrances = Obe.ExpList(
+            var entrances = Helper.SplitCached(
                 pending, state, report, out var renderChilren);
 
             var renderTotal =
@@ -337,12 +337,12 @@ namespace Tool.Handler
             var renderMessage = new TaskExt.TaskMessage<CrawlObject>();
             renderMessage.Start = () =>
             {
-                Obe.Msg(report, string.Format(Tw.Ql,
+                Helper.Msg(report, string.Format(Tw.Ql,
                     total, renderTotal));
             };
             renderMessage.Processed = (id, item, s, t) =>
             {
-                Obe.Msg(report, string.Format(
+                Helper.Msg(report, string.Format(
                     "{0}{1}~{2}/{3}：{4}",
                     Fj.Os,
                     total + s,
@@ -352,15 +352,15 @@ namespace Tool.Handler
             var fetchMessage = new TaskExt.TaskMessage<CrawlObject>();
             fetchMessage.Start = () =>
             {
-                Obe.Msg(report, string.Format(
+                Helper.Msg(report, string.Format(
                     Tw.Go,
                     renderTotal
                     , state.Objects.Count));
             };
             fetchMessage.Processed = (id, item, s, t) =>
             {
-                var url = item.ObjectUrl.Bn(item.ObjectUrlReal);
-                Obe.Msg(report, string.Format(
+                var url = item.ObjectUrl.PreferReal(item.ObjectUrlReal);
+                Helper.Msg(report, string.Format(
                     "{0}{1}~{2}/{3}：{4}",
                     Fj.Tm,
                     renderTotal + s,
@@ -374,33 +374,33 @@ namespace Tool.Handler
             renderChilren.RunTaskLimited(renderThreads,
                 (id, item) =>
                 {
-                    if (!Csg.A(item.HttpStatusCode) && Obe.IsHtml(item))
+                    if (!HttpStatus.IsFailed(item.HttpStatusCode) && Helper.IsHtml(item))
                     {
                         GetPageHyperLink(ref item,
-                            Obe.ReadHtmlSheet<CrawlObject>(item));
+                            Helper.ReadHtmlSheet<CrawlObject>(item));
                     }
                 },
                 renderMessage,
-                Cte.Gts(state));
+                Cancellation.GetToken(state));
 
-            if (Cte.IsCancel(state))
+            if (Cancellation.IsCancel(state))
             {
                 return false;
             }
             #endregion
 
             #region 多线程抓取入口列表数据
-            var token = Cte.Gts(state);
+            var token = Cancellation.GetToken(state);
             var threads = Sdc.A();
             entrances.RunTaskLimited(threads,
                 (id, item) =>
                 {
-                    Cms.Dah<CrawlObject>(item, filePath, Fetch, report, Tem.HTML);
+                    Downloader.Download<CrawlObject>(item, filePath, Fetch, report, Tem.HTML);
                 },
                 fetchMessage,
                 token);
 
-            if (Cte.IsCancel(state))
+            if (Cancellation.IsCancel(state))
             {
                 return false;
             }
@@ -414,7 +414,7 @@ namespace Tool.Handler
                 state, report, maxDepth, maxPages);
             #endregion
 
-            Obe.Msg(report, Fj.Nm + "\r\n");
+            Helper.Msg(report, Fj.Nm + "\r\n");
 
             #endregion
 
@@ -436,7 +436,7 @@ namespace Tool.Handler
             int maxPages)
         {
             #region 收集超链接
-            Obe.Msg(report, Fj.Pk ?? "");
+            Helper.Msg(report, Fj.Pk ?? "");
 
             var pageHyperLinks = new List<HyperLink>();
             if (E.G9 != Dte.G4)
@@ -450,13 +450,13 @@ namespace Tool.Handler
                 });
             }
 
-            Obe.Msg(report, Fj.Xf ?? "");
+            Helper.Msg(report, Fj.Xf ?? "");
 
             var urlDepths = pageHyperLinks
                 .GroupBy(
                     p => new
                     {
-                        PageHyperLinkToUrl = Obe.ToLus(p.PageHyperLinkToUrl)
+                        PageHyperLinkToUrl = Helper.ToLowerUrl(p.PageHyperLinkToUrl)
                     },
                     (group, links) =>
                     {
@@ -475,7 +475,7 @@ namespace Tool.Handler
                     })
                 .Where(p =>
                 {
-                    var url = Aog.D(p.PageHyperLinkToUrl);
+                    var url = UrlKey.Of(p.PageHyperLinkToUrl);
                     if (state.Objects.ContainsKey(url))
                     {
                         return false;
@@ -488,7 +488,7 @@ namespace Tool.Handler
                 })
                 .ToList();
 
-            if (Cte.IsCancel(state))
+            if (Cancellation.IsCancel(state))
             {
                 return;
             }
@@ -500,14 +500,14 @@ namespace Tool.Handler
                 .ForBatch(2000,
                 (items, s, e) =>
                 {
-                    Obe.Msg(report, string.Format("{0}：{1}~{2}/{3}",
+                    Helper.Msg(report, string.Format("{0}：{1}~{2}/{3}",
                         Ce.Mh, s, e, urlDepths.Count));
                     foreach (var link in items)
                     {
                         var model = new CrawlObject
                         {
                             PageGuid = Guid.NewGuid(),
-                            ObjectUrl = Obe.ToLus(link.PageHyperLinkToUrl),
+                            ObjectUrl = Helper.ToLowerUrl(link.PageHyperLinkToUrl),
                             ObjectUrlReal = link.PageHyperLinkToUrlReal.FirstOrDefault(),
                             CreateDate = DateTime.Now,
                             IsDown = false,
@@ -516,7 +516,7 @@ namespace Tool.Handler
                             IsIframe = link.IsIframe
                         };
 
-                        var url = Aog.D(model.ObjectUrl);
+                        var url = UrlKey.Of(model.ObjectUrl);
                         if (state.Resources.TryGetValue(url, out var resource))
                         {
                             model.ContentType = resource.ContentType;
@@ -529,7 +529,7 @@ namespace Tool.Handler
                         }
                         else if (model.FileCustomType == 00)
                         {
-                            var ext = Obe.GetUrlExtension(model.ObjectUrl);
+                            var ext = Helper.GetUrlExtension(model.ObjectUrl);
                             if (ext.IsWhiteSpace())
                             {
                                 model.ContentType = "";
@@ -573,28 +573,28 @@ namespace Tool.Handler
 
             #region 写入子集
             var k = 1;
-            Obe.Msg(report, string.Format(
+            Helper.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
                 , state.Objects.Count), k++);
-            var added = Epe
-                .B(
+            var added = TempFiles
+                .Assign(
                 FilterToAdd(state.Objects.Select(p => p.Value).ToList(),
                     maxDepth, maxPages, childrens));
             var batch = new WriteBatch();
             if (added.Count > 0)
             {
-                Obe.Msg(report, string.Format(
+                Helper.Msg(report, string.Format(
                     "{0}{1}", Sn.Hw
                     , state.Objects.Count), k++);
                 batch.Added = added;
-                Obe.Msg(report, string.Format(
+                Helper.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
                 , state.Objects.Count), k++);
 
                 foreach (
                     var p in added)
                 {
-                    var url = Aog.D(p.ObjectUrl);
+                    var url = UrlKey.Of(p.ObjectUrl);
                     if (!state.Objects.ContainsKey(url))
                     {
                         state.Objects.Add(url, p);
@@ -606,7 +606,7 @@ namespace Tool.Handler
             #region 获取父子关系集合
             if (E.G9 == Dte.G6)
             {
-                Obe.Msg(report, string.Format(
+                Helper.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
                 , state.Objects.Count), k++);
                 var relations = new List<PageLink>();
@@ -629,7 +629,7 @@ namespace Tool.Handler
                         }
 
                     });
-                Obe.Msg(report, string.Format(
+                Helper.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
                 , state.Objects.Count), k++);
                 batch.Links = relations;
@@ -639,7 +639,7 @@ namespace Tool.Handler
             #region 构建任务
             if (lists.Count > 0)
             {
-                Obe.Msg(report, string.Format(
+                Helper.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
                 , state.Objects.Count), k++);
 
@@ -648,7 +648,7 @@ namespace Tool.Handler
                     p.PageHyperLinks = null;
                 });
 
-                Obe.Msg(report, string.Format(
+                Helper.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
                 , state.Objects.Count), k++);
                 batch.Processed = lists;
@@ -656,13 +656,13 @@ namespace Tool.Handler
             #endregion
 
             #region 父任务写入完
-            if (Cte.IsCancel(state))
+            if (Cancellation.IsCancel(state))
             {
                 return;
             }
             #endregion
 
-            Cuh.A<CrawlObject>(lists, state, report, Tem.HTML,
+            BatchWriter.Write<CrawlObject>(lists, state, report, Tem.HTML,
                     k, batch, true);
         }
 
@@ -759,7 +759,7 @@ namespace Tool.Handler
                     ObjectUrl = url,
                     ObjectUrlReal = realUrl,
                     CreateDate = DateTime.Now,
-                    TempFilePath = Obe.ToTempPath(Tem.HTML),
+                    TempFilePath = Helper.ToTempPath(Tem.HTML),
                     TempFileName = pageGuid.ToString(),
                     IsDown = false,
                     ContentType = null,
@@ -781,7 +781,7 @@ namespace Tool.Handler
                     ObjectUrl = url,
                     ObjectUrlReal = realUrl,
                     CreateDate = DateTime.Now,
-                    TempFilePath = Obe.ToTempPath(Tem.HTML),
+                    TempFilePath = Helper.ToTempPath(Tem.HTML),
                     TempFileName = pageGuid.ToString(),
                     IsDown = false,
                     ContentType = null,
@@ -817,11 +817,11 @@ namespace Tool.Handler
                 }
             }
 
-            var response = Hsv.Gpr(
-                item.ObjectUrl.Bn(item.ObjectUrlReal),
+            var response = HttpService.Get(
+                item.ObjectUrl.PreferReal(item.ObjectUrlReal),
                 report);
 
-            if (!Csg.A((int)response.StatusCode))
+            if (!HttpStatus.IsFailed((int)response.StatusCode))
             {
                 var fileTypeModal =
                     response.GetFileType(true);
@@ -884,7 +884,7 @@ namespace Tool.Handler
         internal static void GetPageHyperLink(
             ref CrawlObject item, string content)
         {
-            if (item.ObjectUrl.ToUr() != null)
+            if (item.ObjectUrl.ToHttpUri() != null)
             {
                 var doc = content.AsHtmlDocument();
                 if (doc == null)

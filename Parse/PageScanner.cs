@@ -17,10 +17,10 @@ namespace Tool.Parse {
             // Only pages with FileCustomType 1 are scanned.
             if (model.FileCustomType != 1) return found;
 
-            string html = Obe.ReadHtmlSheet(model);
+            string html = Helper.ReadHtmlSheet(model);
             if (string.IsNullOrWhiteSpace(html)) return found;
 
-            var doc = Obe.AsHtmlDocument(html);
+            var doc = Helper.AsHtmlDocument(html);
             if (doc == null) return found;
 
             HtmlPage page = new HtmlPage {
@@ -28,7 +28,7 @@ namespace Tool.Parse {
                 Html = html,
                 Guid = model.PageGuid,
                 Url = model.ObjectUrl,
-                ResUri = Obe.ToBothUri(model.ResUrl, model.ObjectUrl)
+                ResUri = Helper.ToBothUri(model.ResUrl, model.ObjectUrl)
             };
 
             if (Ndf.G.A2) {
@@ -48,7 +48,7 @@ namespace Tool.Parse {
 
             if (!IsR.HasValue) {
                 IsR = true;
-                if (IsR == false) { Loh.Log(Sg.Hw); return found; }
+                if (IsR == false) { Logger.Log(Sg.Hw); return found; }
             }
 
             if (Ndf.G.A5) {

@@ -45,7 +45,7 @@ namespace Tool.Parse
                 result.Add(new HyperLink
                 {
                     PageHyperLink = link,
-                    PageHyperLinkToUrl = Obe.ToLus(real),
+                    PageHyperLinkToUrl = Helper.ToLowerUrl(real),
                     PageHyperLinkToUrlReal = real,
                     IsIframe = isIframe
                 });
@@ -89,7 +89,7 @@ namespace Tool.Parse
         internal static void GetFileUrl(HtmlPage page, ref UsedUrls found)
         {
             Add(page, found, Values(page, "a", "href")
-                .Where(p => E.G5.Contains(Obe.GetUrlExtension(Resolve(page, p)?.AbsolutePath ?? ""))));
+                .Where(p => E.G5.Contains(Helper.GetUrlExtension(Resolve(page, p)?.AbsolutePath ?? ""))));
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace Tool.Parse
         {
             Add(page, found, Values(page, "a", "href")
                 .Where(p => (Resolve(page, p)?.Query ?? "").TrimStart('?').Split('&')
-                    .Any(q => E.G5.Contains(Obe.GetUrlExtension(q.Substring(q.IndexOf('=') + 1))))));
+                    .Any(q => E.G5.Contains(Helper.GetUrlExtension(q.Substring(q.IndexOf('=') + 1))))));
         }
 
         private static IEnumerable<string> Values(HtmlPage page, string tag, string attribute)
@@ -133,7 +133,7 @@ namespace Tool.Parse
         /// </summary>
         private static Uri Resolve(HtmlPage page, string link)
         {
-            return Uri.TryCreate(page.ResUri, link, out var uri) ? uri.AbsoluteUri.ToUr() : null;
+            return Uri.TryCreate(page.ResUri, link, out var uri) ? uri.AbsoluteUri.ToHttpUri() : null;
         }
 
         private static void Add(HtmlPage page, UsedUrls found, IEnumerable<string> links)

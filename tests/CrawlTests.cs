@@ -42,7 +42,7 @@ namespace Tool.Tests
 
         private static Dictionary<string, CrawlObject> Rows(Site site)
         {
-            return new DtDa().GetList<CrawlObject>().ToDictionary(p => p.ObjectUrl.Replace(site.Root, ""));
+            return new DataStore().GetList<CrawlObject>().ToDictionary(p => p.ObjectUrl.Replace(site.Root, ""));
         }
 
         [Fact]
@@ -65,9 +65,9 @@ namespace Tool.Tests
             Assert.Equal(3, rows["f.zip"].FileCustomType);
             Assert.False(rows["s.css"].IsDown);
             Assert.Equal(4, site.Hits);
-            Assert.Contains(new DtDa().GetList<PageLink>(),
+            Assert.Contains(new DataStore().GetList<PageLink>(),
                 p => p.PageGuid == rows["index.html"].PageGuid && p.ToUrl == site.Root + "f.zip");
-            Assert.Equal(4, new DmDa().GetList<Resource>().Count);
+            Assert.Equal(4, new MapperStore().GetList<Resource>().Count);
         }
 
         [Fact]
@@ -128,7 +128,7 @@ namespace Tool.Tests
             Crawler.Run(new List<string> { site.Root + "c.html" }, null, 1, state);
             Crawler.Run(new List<string> { site.Root + "index.html", site.Root + "my%20page.html" }, null, 1, state);
 
-            Assert.Single(new DtDa().GetList<CrawlObject>(), p => p.ObjectUrl == site.Root + "my%20page.html");
+            Assert.Single(new DataStore().GetList<CrawlObject>(), p => p.ObjectUrl == site.Root + "my%20page.html");
             Assert.Equal(3, site.Hits);
         }
 
@@ -153,12 +153,12 @@ namespace Tool.Tests
             var silent = "http://127.0.0.1:" + Site.FreePort() + "/";
             Crawl(Dte.G6, site.Root + "missing.html", silent);
 
-            var rows = new DtDa().GetList<CrawlObject>();
+            var rows = new DataStore().GetList<CrawlObject>();
             Assert.Equal(2, rows.Count);
             Assert.Equal(404, rows.Single(p => p.ObjectUrl == site.Root + "missing.html").HttpStatusCode);
             Assert.Equal(0, rows.Single(p => p.ObjectUrl == silent).HttpStatusCode);
             Assert.All(rows, p => Assert.Equal(0, p.FileCustomType));
-            Assert.Equal(2, new DmDa().GetList<UrlLog>().Count);
+            Assert.Equal(2, new MapperStore().GetList<UrlLog>().Count);
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace Tool.Tests
                 ObjectUrl = Page,
                 ResUrl = Page,
                 FileCustomType = type,
-                TempFilePath = Obe.ToTempPath(Tem.HTML)
+                TempFilePath = Helper.ToTempPath(Tem.HTML)
             };
             row.TempFileName = row.PageGuid.ToString();
             if (html != null)

@@ -5,18 +5,18 @@ using Tool.Models;
 
 namespace Tool.Common
 {
-    public static class Cms
+    public static class Downloader
     {
         /// <summary>
         /// Fetches the row through get; the row becomes down with the status, and a good body goes to disk.
         /// </summary>
-        public static void Dah<T>(T row, string path, Func<T, Action<Progress>, IRestResponse> get,
+        public static void Download<T>(T row, string path, Func<T, Action<Progress>, IRestResponse> get,
             Action<Progress> report, Tem tem) where T : CrawlObject
         {
             var response = get(row, report);
             row.IsDown = true;
             row.HttpStatusCode = (int)(response?.StatusCode ?? 0);
-            if (!Csg.A(row.HttpStatusCode))
+            if (!HttpStatus.IsFailed(row.HttpStatusCode))
             {
                 Directory.CreateDirectory(E.D5 + path);
                 File.WriteAllBytes(E.D5 + path + row.TempFileName, response.RawBytes ?? new byte[0]);

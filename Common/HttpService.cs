@@ -4,17 +4,17 @@ using Tool.Models;
 
 namespace Tool.Common
 {
-    public static class Hsv
+    public static class HttpService
     {
         /// <summary>
         /// GET the URL; a request that got no answer is reported.
         /// </summary>
-        public static IRestResponse Gpr(string url, Action<Progress> report)
+        public static IRestResponse Get(string url, Action<Progress> report)
         {
             var response = new RestClient(url).Execute(new RestRequest(Method.GET));
             if (response.ResponseStatus != ResponseStatus.Completed)
             {
-                Obe.Msg(report, url + ": " + response.ErrorMessage);
+                Helper.Msg(report, url + ": " + response.ErrorMessage);
             }
             return response;
         }

@@ -6,7 +6,7 @@ using Tool.Models;
 
 namespace Tool.Common
 {
-    public static class Obe
+    public static class Helper
     {
         public static void Msg(Action<Progress> report, string text, int k = 0)
         {
@@ -16,20 +16,20 @@ namespace Tool.Common
         /// <summary>
         /// Key form: trimmed, lower case, no #fragment.
         /// </summary>
-        public static string ToLus(string url)
+        public static string ToLowerUrl(string url)
         {
             var value = url.Trim().ToLower();
             var i = value.IndexOf('#');
             return i < 0 ? value : value.Substring(0, i);
         }
 
-        public static string B(this string url, out string real)
+        public static string ToLowerUrl(this string url, out string real)
         {
             real = url.Trim();
-            return ToLus(url);
+            return ToLowerUrl(url);
         }
 
-        public static string Bn(this string url, string real)
+        public static string PreferReal(this string url, string real)
         {
             return string.IsNullOrWhiteSpace(real) ? url : real;
         }
@@ -37,7 +37,7 @@ namespace Tool.Common
         /// <summary>
         /// Absolute http(s) Uri, else null.
         /// </summary>
-        public static Uri ToUr(this string url)
+        public static Uri ToHttpUri(this string url)
         {
             if (Uri.TryCreate(url, UriKind.Absolute, out var uri)
                 && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
@@ -49,7 +49,7 @@ namespace Tool.Common
 
         public static Uri ToBothUri(this string resUrl, string objectUrl)
         {
-            return resUrl.ToUr() ?? objectUrl.ToUr();
+            return resUrl.ToHttpUri() ?? objectUrl.ToHttpUri();
         }
 
         public static HtmlDocument AsHtmlDocument(this string html)
@@ -84,20 +84,20 @@ namespace Tool.Common
         /// </summary>
         public static string GetUrlExtension(string url)
         {
-            var path = url.ToUr()?.AbsolutePath ?? url;
+            var path = url.ToHttpUri()?.AbsolutePath ?? url;
             return Path.GetExtension(path).TrimStart('.').ToLower();
         }
 
         /// <summary>
         /// Rows already on disk (state.Resources) go to cached, as fetched; the rest are returned to be fetched.
         /// </summary>
-        public static List<CrawlObject> ExpList(List<CrawlObject> rows, CrawlState state, Action<Progress> report, out List<CrawlObject> cached)
+        public static List<CrawlObject> SplitCached(List<CrawlObject> rows, CrawlState state, Action<Progress> report, out List<CrawlObject> cached)
         {
             cached = new List<CrawlObject>();
             var fetch = new List<CrawlObject>();
             foreach (var row in rows)
             {
-                if (state.Resources.TryGetValue(Aog.D(row.ObjectUrl), out var file))
+                if (state.Resources.TryGetValue(UrlKey.Of(row.ObjectUrl), out var file))
                 {
                     row.TempFilePath = file.TempPathName;
                     row.TempFileName = file.TempFileName;

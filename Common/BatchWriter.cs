@@ -6,20 +6,20 @@ using Tool.Models;
 
 namespace Tool.Common
 {
-    public static class Cuh
+    public static class BatchWriter
     {
-        private static readonly DtDa Da = new DtDa();
+        private static readonly DataStore Da = new DataStore();
 
-        private static readonly DmDa DaMapper = new DmDa();
+        private static readonly MapperStore DaMapper = new MapperStore();
 
         /// <summary>
         /// Writes the batch (insert Added and Links, update Processed); with map, files fetched go
         /// to the mapper as Resource and failed requests as UrlLog.
         /// </summary>
-        public static void A<T>(List<T> rows, CrawlState state, Action<Progress> report, Tem tem,
+        public static void Write<T>(List<T> rows, CrawlState state, Action<Progress> report, Tem tem,
             int k, WriteBatch batch, bool map) where T : CrawlObject
         {
-            Obe.Msg(report, Sn.Hw + state.Objects.Count, k++);
+            Helper.Msg(report, Sn.Hw + state.Objects.Count, k++);
             if (batch.Added.HasRow())
             {
                 Da.Insert(batch.Added);
@@ -37,11 +37,11 @@ namespace Tool.Common
                 return;
             }
 
-            Obe.Msg(report, Sn.Hw + state.Objects.Count, k);
+            Helper.Msg(report, Sn.Hw + state.Objects.Count, k);
             foreach (var row in rows)
             {
-                var url = Aog.D(Obe.ToLus(row.ObjectUrl));
-                if (Csg.A(row.HttpStatusCode))
+                var url = UrlKey.Of(Helper.ToLowerUrl(row.ObjectUrl));
+                if (HttpStatus.IsFailed(row.HttpStatusCode))
                 {
                     if (!state.UrlLogs.ContainsKey(url))
                     {

@@ -9,7 +9,7 @@ namespace Tool.DataAccess
     /// <summary>
     /// Rows stored as one JSON file per row type in E.D5.
     /// </summary>
-    public class DtDa
+    public class DataStore
     {
         private static readonly object Lock = new object();
 
@@ -79,7 +79,7 @@ namespace Tool.DataAccess
     /// <summary>
     /// The mapper's store (Resource, UrlLog).
     /// </summary>
-    public class DmDa : DtDa
+    public class MapperStore : DataStore
     {
     }
 }
