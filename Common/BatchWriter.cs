@@ -16,7 +16,7 @@ namespace Tool.Common
         /// Writes the batch (insert Added and Links, update Processed); with map, files fetched go
         /// to the mapper as Resource and failed requests as UrlLog.
         /// </summary>
-        public static void Write<T>(List<T> rows, CrawlState state, Action<Progress> report, Tem tem,
+        public static void Write<T>(List<T> rows, CrawlState state, Action<Progress> report, FileKind kind,
             int k, WriteBatch batch, bool map) where T : CrawlObject
         {
             Helper.Msg(report, Sn.Hw + state.Objects.Count, k++);

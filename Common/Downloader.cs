@@ -11,15 +11,15 @@ namespace Tool.Common
         /// Fetches the row through get; the row becomes down with the status, and a good body goes to disk.
         /// </summary>
         public static void Download<T>(T row, string path, Func<T, Action<Progress>, IRestResponse> get,
-            Action<Progress> report, Tem tem) where T : CrawlObject
+            Action<Progress> report, FileKind kind) where T : CrawlObject
         {
             var response = get(row, report);
             row.IsDown = true;
             row.HttpStatusCode = (int)(response?.StatusCode ?? 0);
             if (!HttpStatus.IsFailed(row.HttpStatusCode))
             {
-                Directory.CreateDirectory(E.D5 + path);
-                File.WriteAllBytes(E.D5 + path + row.TempFileName, response.RawBytes ?? new byte[0]);
+                Directory.CreateDirectory(Settings.DataPath + path);
+                File.WriteAllBytes(Settings.DataPath + path + row.TempFileName, response.RawBytes ?? new byte[0]);
             }
         }
     }

@@ -63,14 +63,14 @@ namespace Tool.Common
             return doc;
         }
 
-        public static string ToTempPath(Tem tem)
+        public static string ToTempPath(FileKind kind)
         {
-            return tem.ToString().ToLower() + "/";
+            return kind.ToString().ToLower() + "/";
         }
 
         public static string ReadHtmlSheet<T>(T row) where T : CrawlObject
         {
-            var path = E.D5 + row.TempFilePath + row.TempFileName;
+            var path = Settings.DataPath + row.TempFilePath + row.TempFileName;
             return File.Exists(path) ? File.ReadAllText(path) : "";
         }
 
@@ -91,7 +91,8 @@ namespace Tool.Common
         /// <summary>
         /// Rows already on disk (state.Resources) go to cached, as fetched; the rest are returned to be fetched.
         /// </summary>
-        public static List<CrawlObject> SplitCached(List<CrawlObject> rows, CrawlState state, Action<Progress> report, out List<CrawlObject> cached)
+        public static List<CrawlObject> SplitCached(List<CrawlObject> rows, CrawlState state,
+            Action<Progress> report, out List<CrawlObject> cached)
         {
             cached = new List<CrawlObject>();
             var fetch = new List<CrawlObject>();

@@ -60,7 +60,7 @@ namespace Tool.Common
                 if (string.IsNullOrEmpty(row.TempFileName))
                 {
                     row.TempFileName = row.PageGuid.ToString();
-                    row.TempFilePath = Helper.ToTempPath(Tem.HTML);
+                    row.TempFilePath = Helper.ToTempPath(FileKind.HTML);
                 }
             }
             return rows;

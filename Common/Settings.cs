@@ -6,41 +6,35 @@ namespace Tool.Common
     /// <summary>
     /// Crawl mode: given pages, URL list, whole site.
     /// </summary>
-    public enum Dte
+    public enum CrawlMode
     {
-        G2 = 2,
-        G4 = 4,
-        G6 = 6
+        Pages = 2,
+        UrlList = 4,
+        Site = 6
     }
 
-    public enum Tem
+    public enum FileKind
     {
         HTML
     }
 
-    public static class E
+    public static class Settings
     {
         /// <summary>
         /// Store folder, ending in a separator.
         /// </summary>
-        public static string D5 = Path.Combine(Directory.GetCurrentDirectory(), "Data") + Path.DirectorySeparatorChar;
-        public static Dte G9 = Dte.G6;
-        public static string[] F10 = { "html", "htm", "shtml", "php", "asp", "aspx", "jsp" };
-        public static string[] F9 = { "css" };
-        public static string[] G5 = { "zip", "rar", "7z", "gz", "pdf", "doc", "docx", "xls", "xlsx", "exe" };
+        public static string DataPath = Path.Combine(Directory.GetCurrentDirectory(), "Data") + Path.DirectorySeparatorChar;
+        public static CrawlMode Mode = CrawlMode.Site;
+        public static string[] PageExtensions = { "html", "htm", "shtml", "php", "asp", "aspx", "jsp" };
+        public static string[] SheetExtensions = { "css" };
+        public static string[] FileExtensions = { "zip", "rar", "7z", "gz", "pdf", "doc", "docx", "xls", "xlsx", "exe" };
     }
 
     public static class Gv
     {
         public static bool G;
-        /// <summary>
-        /// Max depth.
-        /// </summary>
-        public static int A13;
-        /// <summary>
-        /// Max pages.
-        /// </summary>
-        public static int A14;
+        public static int MaxDepth;
+        public static int MaxPages;
         /// <summary>
         /// Trial end date.
         /// </summary>
@@ -51,31 +45,31 @@ namespace Tool.Common
         public static bool A19;
     }
 
-    public class Ind
+    public class CrawlOptions
     {
-        public static readonly Ind C = new Ind();
+        public static readonly CrawlOptions Current = new CrawlOptions();
         /// <summary>
         /// Record linked files (type 3).
         /// </summary>
-        public bool J8 = true;
+        public bool RecordFiles = true;
     }
 
     /// <summary>
     /// What a fetched page is scanned for.
     /// </summary>
-    public class Ndf
+    public class ScanOptions
     {
-        public static readonly Ndf G = new Ndf();
+        public static readonly ScanOptions Current = new ScanOptions();
         /// <summary>
         /// Style attributes too.
         /// </summary>
-        public static bool B = true;
-        public bool IsDf = true;
-        public bool A2 = true;
-        public bool A3 = true;
-        public bool IsPi = true;
-        public bool A5 = true;
-        public bool A6 = true;
+        public static bool InlineStyle = true;
+        public bool IsScan = true;
+        public bool IsLink = true;
+        public bool IsScript = true;
+        public bool IsPicture = true;
+        public bool IsFlash = true;
+        public bool IsFile = true;
     }
 
     public static class Sdc
@@ -88,15 +82,15 @@ namespace Tool.Common
         /// <summary>
         /// Download threads.
         /// </summary>
-        public static int A()
+        public static int DownloadThreads()
         {
             return Environment.ProcessorCount * 2;
         }
     }
 
-    public static class Z1
+    public static class Limits
     {
-        public static Func<int, int> Gd = d => d;
-        public static Func<int, int> Gn = n => n;
+        public static Func<int, int> Depth = d => d;
+        public static Func<int, int> Pages = n => n;
     }
 }

@@ -7,7 +7,7 @@ using Tool.Models;
 namespace Tool.DataAccess
 {
     /// <summary>
-    /// Rows stored as one JSON file per row type in E.D5.
+    /// Rows stored as one JSON file per row type in Settings.DataPath.
     /// </summary>
     public class DataStore
     {
@@ -58,7 +58,7 @@ namespace Tool.DataAccess
 
         private static string FileOf<T>()
         {
-            return E.D5 + typeof(T).Name + ".json";
+            return Settings.DataPath + typeof(T).Name + ".json";
         }
 
         private static List<T> Read<T>()
@@ -71,7 +71,7 @@ namespace Tool.DataAccess
 
         private static void Write<T>(List<T> rows)
         {
-            Directory.CreateDirectory(E.D5);
+            Directory.CreateDirectory(Settings.DataPath);
             File.WriteAllText(FileOf<T>(), JsonSerializer.Serialize(rows));
         }
     }

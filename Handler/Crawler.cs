@@ -155,7 +155,7 @@ namespace Tool.Handler
                             foreach (var item in items)
                             {
                                 var path =
-                                    E.D5
+                                    Settings.DataPath
                                     + item.TempPathName
                                     + item.TempFileName;
                                 if (!File.Exists(path))
@@ -208,7 +208,7 @@ namespace Tool.Handler
         {
             #region 获取待爬取集合
             List<CrawlObject> pending;
-            if (E.G9 == Dte.G2)
+            if (Settings.Mode == CrawlMode.Pages)
             {
                 pending = state.Objects
                     .Select(p => p.Value)
@@ -236,7 +236,7 @@ namespace Tool.Handler
                     })
                     .ToList();
             }
-            else if (E.G9 == Dte.G4)
+            else if (Settings.Mode == CrawlMode.UrlList)
             {
                 pending = state.Objects
                     .Select(p => p.Value)
@@ -321,7 +321,7 @@ namespace Tool.Handler
             var total =
                 state.Objects.Count(p => p.Value.IsDown);
             var filePath =
-                Helper.ToTempPath(Tem.HTML);
+                Helper.ToTempPath(FileKind.HTML);
 
 
             #region 构建抓取任务
@@ -391,11 +391,11 @@ namespace Tool.Handler
 
             #region 多线程抓取入口列表数据
             var token = Cancellation.GetToken(state);
-            var threads = Sdc.A();
+            var threads = Sdc.DownloadThreads();
             entrances.RunTaskLimited(threads,
                 (id, item) =>
                 {
-                    Downloader.Download<CrawlObject>(item, filePath, Fetch, report, Tem.HTML);
+                    Downloader.Download<CrawlObject>(item, filePath, Fetch, report, FileKind.HTML);
                 },
                 fetchMessage,
                 token);
@@ -407,8 +407,8 @@ namespace Tool.Handler
             #endregion
 
             #region 渲染数据队列
-            var maxDepth = Z1.Gd.Invoke(Gv.A13);
-            var maxPages = Z1.Gn.Invoke(Gv.A14);
+            var maxDepth = Limits.Depth.Invoke(Gv.MaxDepth);
+            var maxPages = Limits.Pages.Invoke(Gv.MaxPages);
 
             WriteChildren(pending,
                 state, report, maxDepth, maxPages);
@@ -439,7 +439,7 @@ namespace Tool.Handler
             Helper.Msg(report, Fj.Pk ?? "");
 
             var pageHyperLinks = new List<HyperLink>();
-            if (E.G9 != Dte.G4)
+            if (Settings.Mode != CrawlMode.UrlList)
             {
                 lists.ForEach(item =>
                 {
@@ -536,19 +536,19 @@ namespace Tool.Handler
                                 model.FileCustomType = 04;
                                 model.FileExtensionName = "";
                             }
-                            else if (E.F10.Contains(ext))
+                            else if (Settings.PageExtensions.Contains(ext))
                             {
                                 model.ContentType = Fj.Li;
                                 model.FileCustomType = 01;
                                 model.FileExtensionName = Ku.Uk;
                             }
-                            else if (E.F9.Contains(ext))
+                            else if (Settings.SheetExtensions.Contains(ext))
                             {
                                 model.ContentType = Wa.Rb;
                                 model.FileCustomType = 02;
                                 model.FileExtensionName = ext.ToLower();
                             }
-                            else if (E.G5.Contains(ext))
+                            else if (Settings.FileExtensions.Contains(ext))
                             {
                                 model.ContentType = Fj.Kl;
                                 model.FileCustomType = 03;
@@ -604,7 +604,7 @@ namespace Tool.Handler
             #endregion
 
             #region 获取父子关系集合
-            if (E.G9 == Dte.G6)
+            if (Settings.Mode == CrawlMode.Site)
             {
                 Helper.Msg(report, string.Format(
                 "{0}{1}", Sn.Hw
@@ -662,7 +662,7 @@ namespace Tool.Handler
             }
             #endregion
 
-            BatchWriter.Write<CrawlObject>(lists, state, report, Tem.HTML,
+            BatchWriter.Write<CrawlObject>(lists, state, report, FileKind.HTML,
                     k, batch, true);
         }
 
@@ -720,7 +720,7 @@ namespace Tool.Handler
             var childrens = current
                 .Where(p =>
                 {
-                    if (Ind.C.J8
+                    if (CrawlOptions.Current.RecordFiles
                     && p.FileCustomType == 03)
                     {
                         return true;
@@ -750,7 +750,7 @@ namespace Tool.Handler
         private static CrawlObject AddUrl(string url, string realUrl,
             int depth)
         {
-            if (E.G9 == Dte.G4)
+            if (Settings.Mode == CrawlMode.UrlList)
             {
                 var pageGuid = Guid.NewGuid();
                 var model = new CrawlObject
@@ -759,7 +759,7 @@ namespace Tool.Handler
                     ObjectUrl = url,
                     ObjectUrlReal = realUrl,
                     CreateDate = DateTime.Now,
-                    TempFilePath = Helper.ToTempPath(Tem.HTML),
+                    TempFilePath = Helper.ToTempPath(FileKind.HTML),
                     TempFileName = pageGuid.ToString(),
                     IsDown = false,
                     ContentType = null,
@@ -781,7 +781,7 @@ namespace Tool.Handler
                     ObjectUrl = url,
                     ObjectUrlReal = realUrl,
                     CreateDate = DateTime.Now,
-                    TempFilePath = Helper.ToTempPath(Tem.HTML),
+                    TempFilePath = Helper.ToTempPath(FileKind.HTML),
                     TempFileName = pageGuid.ToString(),
                     IsDown = false,
                     ContentType = null,

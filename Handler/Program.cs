@@ -21,9 +21,9 @@ namespace Tool.Handler
                 return;
             }
 
-            E.G9 = (Dte)mode;
-            Gv.A13 = depth;
-            Gv.A14 = pages;
+            Settings.Mode = (CrawlMode)mode;
+            Gv.MaxDepth = depth;
+            Gv.MaxPages = pages;
             var state = new CrawlState();
             Console.CancelKeyPress += (s, e) =>
             {

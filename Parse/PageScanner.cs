@@ -12,7 +12,7 @@ namespace Tool.Parse {
         internal static UsedUrls GetPageUrl(CrawlObject model) {
             UsedUrls found = new UsedUrls();
 
-            if (!Ndf.G.IsDf) return found;
+            if (!ScanOptions.Current.IsScan) return found;
 
             // Only pages with FileCustomType 1 are scanned.
             if (model.FileCustomType != 1) return found;
@@ -31,17 +31,17 @@ namespace Tool.Parse {
                 ResUri = Helper.ToBothUri(model.ResUrl, model.ObjectUrl)
             };
 
-            if (Ndf.G.A2) {
+            if (ScanOptions.Current.IsLink) {
                 UrlFinder.GetLinkUrl(page, ref found);
             }
 
-            if (Ndf.G.A3) {
+            if (ScanOptions.Current.IsScript) {
                 UrlFinder.GetScriptUrl(page, ref found);
             }
 
-            if (Ndf.G.IsPi) {
+            if (ScanOptions.Current.IsPicture) {
                 UrlFinder.GetPictureUrl(page, ref found);
-                // Srcset scanning needs both IsPi and Gv.A19.
+                // Srcset scanning needs both IsPicture and Gv.A19.
                 if (Gv.A19)
                     UrlFinder.GetPictureUrlSrcset(page, ref found);
             }
@@ -51,16 +51,17 @@ namespace Tool.Parse {
                 if (IsR == false) { Logger.Log(Sg.Hw); return found; }
             }
 
-            if (Ndf.G.A5) {
+            if (ScanOptions.Current.IsFlash) {
                 UrlFinder.GetFlashUrl(page, ref found);
             }
 
-            if (Ndf.G.A6) {
+            if (ScanOptions.Current.IsFile) {
                 UrlFinder.GetFileUrl(page, ref found);
             }
 
-            // CSS document and file query link scanning always runs, whatever the Ndf.G flags.
-            UrlFinder.GetCssDocUrl(page, ref found, Ndf.B);
+            // CSS document and file query link scanning always runs, whatever the ScanOptions.Current
+            // flags.
+            UrlFinder.GetCssDocUrl(page, ref found, ScanOptions.InlineStyle);
 
             UrlFinder.GetFileQueryLink(page, ref found);
 

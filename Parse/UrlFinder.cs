@@ -84,12 +84,13 @@ namespace Tool.Parse
         }
 
         /// <summary>
-        /// a[href] with a file extension of E.G5.
+        /// a[href] with a file extension of Settings.FileExtensions.
         /// </summary>
         internal static void GetFileUrl(HtmlPage page, ref UsedUrls found)
         {
             Add(page, found, Values(page, "a", "href")
-                .Where(p => E.G5.Contains(Helper.GetUrlExtension(Resolve(page, p)?.AbsolutePath ?? ""))));
+                .Where(p => Settings.FileExtensions
+                    .Contains(Helper.GetUrlExtension(Resolve(page, p)?.AbsolutePath ?? ""))));
         }
 
         /// <summary>
@@ -112,13 +113,14 @@ namespace Tool.Parse
         }
 
         /// <summary>
-        /// a[href] whose query names a file of E.G5 (down.php?f=a.zip).
+        /// a[href] whose query names a file of Settings.FileExtensions (down.php?f=a.zip).
         /// </summary>
         internal static void GetFileQueryLink(HtmlPage page, ref UsedUrls found)
         {
             Add(page, found, Values(page, "a", "href")
                 .Where(p => (Resolve(page, p)?.Query ?? "").TrimStart('?').Split('&')
-                    .Any(q => E.G5.Contains(Helper.GetUrlExtension(q.Substring(q.IndexOf('=') + 1))))));
+                    .Any(q => Settings.FileExtensions
+                        .Contains(Helper.GetUrlExtension(q.Substring(q.IndexOf('=') + 1))))));
         }
 
         private static IEnumerable<string> Values(HtmlPage page, string tag, string attribute)

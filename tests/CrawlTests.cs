@@ -30,11 +30,11 @@ namespace Tool.Tests
             });
         }
 
-        private static CrawlState Crawl(Dte mode, params string[] urls)
+        private static CrawlState Crawl(CrawlMode mode, params string[] urls)
         {
-            E.G9 = mode;
-            Gv.A13 = 2;
-            Gv.A14 = 10;
+            Settings.Mode = mode;
+            Gv.MaxDepth = 2;
+            Gv.MaxPages = 10;
             var state = new CrawlState();
             Crawler.Run(urls.ToList(), null, 1, state);
             return state;
@@ -50,7 +50,7 @@ namespace Tool.Tests
         {
             Site.NewStore();
             using var site = NewSite();
-            Crawl(Dte.G6, site.Root + "index.html");
+            Crawl(CrawlMode.Site, site.Root + "index.html");
 
             var rows = Rows(site);
             Assert.Equal(new[] { "a.html", "b.html", "f.zip", "frame.html", "index.html", "s.css" },
@@ -59,7 +59,7 @@ namespace Tool.Tests
             {
                 Assert.True(rows[p].IsDown);
                 Assert.Equal(1, rows[p].FileCustomType);
-                Assert.True(File.Exists(E.D5 + rows[p].TempFilePath + rows[p].TempFileName));
+                Assert.True(File.Exists(Settings.DataPath + rows[p].TempFilePath + rows[p].TempFileName));
             });
             Assert.Equal(2, rows["s.css"].FileCustomType);
             Assert.Equal(3, rows["f.zip"].FileCustomType);
@@ -75,7 +75,7 @@ namespace Tool.Tests
         {
             Site.NewStore();
             using var site = NewSite();
-            Crawl(Dte.G2, site.Root + "index.html");
+            Crawl(CrawlMode.Pages, site.Root + "index.html");
 
             var rows = Rows(site);
             // the given page and its iframe, which stays at the page's depth
@@ -91,7 +91,7 @@ namespace Tool.Tests
         {
             Site.NewStore();
             using var site = NewSite();
-            Crawl(Dte.G4, site.Root + "index.html", site.Root + "s.css");
+            Crawl(CrawlMode.UrlList, site.Root + "index.html", site.Root + "s.css");
 
             var rows = Rows(site);
             Assert.Equal(2, rows.Count);
@@ -106,9 +106,9 @@ namespace Tool.Tests
         {
             Site.NewStore();
             using var site = NewSite();
-            Crawl(Dte.G6, site.Root + "index.html");
+            Crawl(CrawlMode.Site, site.Root + "index.html");
             var hits = site.Hits;
-            Crawl(Dte.G6, site.Root + "index.html");
+            Crawl(CrawlMode.Site, site.Root + "index.html");
 
             Assert.Equal(hits, site.Hits);
         }
@@ -123,7 +123,7 @@ namespace Tool.Tests
                 ["/my%20page.html"] = (Html, "p"),
                 ["/c.html"] = (Html, "c")
             });
-            E.G9 = Dte.G6;
+            Settings.Mode = CrawlMode.Site;
             var state = new CrawlState();
             Crawler.Run(new List<string> { site.Root + "c.html" }, null, 1, state);
             Crawler.Run(new List<string> { site.Root + "index.html", site.Root + "my%20page.html" }, null, 1, state);
@@ -137,7 +137,7 @@ namespace Tool.Tests
         {
             Site.NewStore();
             using var site = NewSite();
-            E.G9 = Dte.G6;
+            Settings.Mode = CrawlMode.Site;
             var state = new CrawlState();
             state.TokenSource.Cancel();
             Crawler.Run(new List<string> { site.Root + "index.html" }, null, 1, state);
@@ -151,7 +151,7 @@ namespace Tool.Tests
             Site.NewStore();
             using var site = NewSite();
             var silent = "http://127.0.0.1:" + Site.FreePort() + "/";
-            Crawl(Dte.G6, site.Root + "missing.html", silent);
+            Crawl(CrawlMode.Site, site.Root + "missing.html", silent);
 
             var rows = new DataStore().GetList<CrawlObject>();
             Assert.Equal(2, rows.Count);
@@ -167,7 +167,7 @@ namespace Tool.Tests
             Site.NewStore();
             Gv.A19 = false;
             using var site = NewSite();
-            Crawl(Dte.G6, site.Root + "index.html");
+            Crawl(CrawlMode.Site, site.Root + "index.html");
 
             Assert.Equal(0, site.Hits);
         }
@@ -187,14 +187,14 @@ namespace Tool.Tests
 
             Assert.Equal(new[] { frame, page, sheet, file }, Crawler.FilterToAdd(known, 2, 3, current));
             Assert.Equal(new[] { frame, sheet, file }, Crawler.FilterToAdd(known, 2, 2, current));
-            Ind.C.J8 = false;
+            CrawlOptions.Current.RecordFiles = false;
             try
             {
                 Assert.Equal(new[] { frame, page, sheet }, Crawler.FilterToAdd(known, 2, 3, current));
             }
             finally
             {
-                Ind.C.J8 = true;
+                CrawlOptions.Current.RecordFiles = true;
             }
         }
     }

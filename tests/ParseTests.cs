@@ -21,13 +21,13 @@ namespace Tool.Tests
                 ObjectUrl = Page,
                 ResUrl = Page,
                 FileCustomType = type,
-                TempFilePath = Helper.ToTempPath(Tem.HTML)
+                TempFilePath = Helper.ToTempPath(FileKind.HTML)
             };
             row.TempFileName = row.PageGuid.ToString();
             if (html != null)
             {
-                Directory.CreateDirectory(E.D5 + row.TempFilePath);
-                File.WriteAllText(E.D5 + row.TempFilePath + row.TempFileName, html);
+                Directory.CreateDirectory(Settings.DataPath + row.TempFilePath);
+                File.WriteAllText(Settings.DataPath + row.TempFilePath + row.TempFileName, html);
             }
             return row;
         }
@@ -55,14 +55,14 @@ namespace Tool.Tests
             Assert.Empty(PageScanner.GetPageUrl(StoredPage("<img src='a.png'>", 2)).Urls);
             Assert.Empty(PageScanner.GetPageUrl(StoredPage(null)).Urls);
             Assert.Empty(PageScanner.GetPageUrl(StoredPage(" \n")).Urls);
-            Ndf.G.IsDf = false;
+            ScanOptions.Current.IsScan = false;
             try
             {
                 Assert.Empty(PageScanner.GetPageUrl(StoredPage("<img src='a.png'>")).Urls);
             }
             finally
             {
-                Ndf.G.IsDf = true;
+                ScanOptions.Current.IsScan = true;
             }
         }
 

@@ -48,7 +48,7 @@ namespace Tool.Tests
         /// </summary>
         public static void NewStore()
         {
-            E.D5 = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
+            Settings.DataPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) + Path.DirectorySeparatorChar;
             Gv.A19 = true;
         }
 
