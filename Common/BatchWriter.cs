@@ -19,7 +19,7 @@ namespace Tool.Common
         public static void Write<T>(List<T> rows, CrawlState state, Action<Progress> report, FileKind kind,
             int k, WriteBatch batch, bool map) where T : CrawlObject
         {
-            Helper.Msg(report, Sn.Hw + state.Objects.Count, k++);
+            Helper.Msg(report, WriteTexts.Writing + state.Objects.Count, k++);
             if (batch.Added.HasRow())
             {
                 Da.Insert(batch.Added);
@@ -37,7 +37,7 @@ namespace Tool.Common
                 return;
             }
 
-            Helper.Msg(report, Sn.Hw + state.Objects.Count, k);
+            Helper.Msg(report, WriteTexts.Writing + state.Objects.Count, k);
             foreach (var row in rows)
             {
                 var url = UrlKey.Of(Helper.ToLowerUrl(row.ObjectUrl));

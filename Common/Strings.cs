@@ -4,39 +4,39 @@ namespace Tool.Common
 {
     #region 消息
 
-    public static class Fj
+    public static class Texts
     {
-        public const string On = "Reading the URL list";
-        public const string Ib = "Nothing left to fetch";
-        public const string Os = "Reading links ";
-        public const string Tm = "Fetching ";
-        public const string Nm = "Round written";
-        public const string Pk = "Collecting links";
-        public const string Xf = "Grouping links";
-        public const string Li = "text/html";
-        public const string Kl = "application/octet-stream";
+        public const string GetUrls = "Reading the URL list";
+        public const string NothingLeft = "Nothing left to fetch";
+        public const string ReadingLinks = "Reading links ";
+        public const string Fetching = "Fetching ";
+        public const string RoundDone = "Round written";
+        public const string CollectLinks = "Collecting links";
+        public const string GroupLinks = "Grouping links";
+        public const string HtmlType = "text/html";
+        public const string BinaryType = "application/octet-stream";
     }
 
-    public static class Tz
+    public static class StateTexts
     {
-        public const string Zt = "Loading the store";
+        public const string Loading = "Loading the store";
     }
 
-    public static class Tw
+    public static class Formats
     {
-        public const string Ps = "Checking files {0}~{1}/{2}";
-        public const string Ql = "Reading links of stored pages {0}/{1}";
-        public const string Go = "Fetching {0}/{1}";
+        public const string CheckFiles = "Checking files {0}~{1}/{2}";
+        public const string ReadLinks = "Reading links of stored pages {0}/{1}";
+        public const string Fetch = "Fetching {0}/{1}";
     }
 
-    public static class Ce
+    public static class ChildTexts
     {
-        public const string Mh = "New rows";
+        public const string Making = "New rows";
     }
 
-    public static class Sn
+    public static class WriteTexts
     {
-        public const string Hw = "Writing rows, known: ";
+        public const string Writing = "Writing rows, known: ";
     }
 
     public static class Sg
@@ -48,38 +48,35 @@ namespace Tool.Common
 
     #region 类型
 
-    public static class Ku
+    public static class FileExtension
     {
-        public const string Uk = "html";
+        public const string Html = "html";
     }
 
-    public static class Wa
+    public static class ContentTypes
     {
-        public const string Rb = "text/css";
-        public const string Ty = "octet-stream";
-        public const string Pq = "download";
+        public const string Css = "text/css";
+        public const string OctetStream = "octet-stream";
+        public const string Download = "download";
     }
 
-    public static class Qk
+    public static class PageTypes
     {
-        public const string Jg = "text/html";
+        public const string Html = "text/html";
     }
 
     #endregion
 
     #region 正则
 
-    public static class Zz
+    public static class Patterns
     {
-        /// <summary>
-        /// CSS comments.
-        /// </summary>
-        public const string Uj = @"/\*.*?\*/";
+        public const string CssComment = @"/\*.*?\*/";
     }
 
-    public static class Co
+    public static class PatternOptions
     {
-        public const RegexOptions Sic = RegexOptions.Singleline | RegexOptions.IgnoreCase | RegexOptions.Compiled;
+        public const RegexOptions CssComment = RegexOptions.Singleline | RegexOptions.IgnoreCase | RegexOptions.Compiled;
     }
 
     #endregion

@@ -31,7 +31,7 @@ namespace Tool.Handler
             )
         {
             #region 获取待爬取Url集合
-            Helper.Msg(report, Fj.On);
+            Helper.Msg(report, Texts.GetUrls);
 
             var urlTemps = new List<string>();
             urlTemps.AddRange(urls);
@@ -112,12 +112,12 @@ namespace Tool.Handler
             #region 获取状态数据
             if (state.Objects == null)
             {
-                Helper.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, StateTexts.Loading, k++);
 
                 var storyLists = Da
                     .GetList<CrawlObject>();
 
-                Helper.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, StateTexts.Loading, k++);
                 state.Objects = storyLists.ToDict(
                     p => UrlKey.Of(Helper.ToLowerUrl(p.ObjectUrl)),
                     p => p,
@@ -140,7 +140,7 @@ namespace Tool.Handler
             #region 获取资源集合
             if (state.Resources == null)
             {
-                Helper.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, StateTexts.Loading, k++);
 
                 var resources = DaMapper.GetList<Resource>();
                 #region 批量验证文件存在性
@@ -151,7 +151,7 @@ namespace Tool.Handler
                         .ForBatch(2000,
                         (items, s, e) =>
                         {
-                            Helper.Msg(report, string.Format(Tw.Ps, s, e, resources.Count));
+                            Helper.Msg(report, string.Format(Formats.CheckFiles, s, e, resources.Count));
                             foreach (var item in items)
                             {
                                 var path =
@@ -172,7 +172,7 @@ namespace Tool.Handler
                 }
                 #endregion
 
-                Helper.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, StateTexts.Loading, k++);
                 state.Resources = resources
                     .ToDict(
                         p => UrlKey.Of(Helper.ToLowerUrl(p.Url)),
@@ -185,11 +185,11 @@ namespace Tool.Handler
             #region 获取请求日志集合
             if (state.UrlLogs == null)
             {
-                Helper.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, StateTexts.Loading, k++);
 
                 var urlLogLists = DaMapper.GetList<UrlLog>();
 
-                Helper.Msg(report, Tz.Zt, k++);
+                Helper.Msg(report, StateTexts.Loading, k++);
                 state.UrlLogs = urlLogLists.ToDict(
                     p => UrlKey.Of(Helper.ToLowerUrl(p.Url)),
                     p => p,
@@ -309,7 +309,7 @@ namespace Tool.Handler
 
             if (pending.Count == 0)
             {
-                Helper.Msg(report, Fj.Ib
+                Helper.Msg(report, Texts.NothingLeft
                                 + d(""));
                 Thread.Sleep(1000);
                 return false;
@@ -337,14 +337,14 @@ namespace Tool.Handler
             var renderMessage = new TaskExt.TaskMessage<CrawlObject>();
             renderMessage.Start = () =>
             {
-                Helper.Msg(report, string.Format(Tw.Ql,
+                Helper.Msg(report, string.Format(Formats.ReadLinks,
                     total, renderTotal));
             };
             renderMessage.Processed = (id, item, s, t) =>
             {
                 Helper.Msg(report, string.Format(
                     "{0}{1}~{2}/{3}：{4}",
-                    Fj.Os,
+                    Texts.ReadingLinks,
                     total + s,
                     total + t, renderTotal, item.ObjectUrl));
             };
@@ -353,7 +353,7 @@ namespace Tool.Handler
             fetchMessage.Start = () =>
             {
                 Helper.Msg(report, string.Format(
-                    Tw.Go,
+                    Formats.Fetch,
                     renderTotal
                     , state.Objects.Count));
             };
@@ -362,7 +362,7 @@ namespace Tool.Handler
                 var url = item.ObjectUrl.PreferReal(item.ObjectUrlReal);
                 Helper.Msg(report, string.Format(
                     "{0}{1}~{2}/{3}：{4}",
-                    Fj.Tm,
+                    Texts.Fetching,
                     renderTotal + s,
                     renderTotal + t,
                     state.Objects.Count, url));
@@ -414,7 +414,7 @@ namespace Tool.Handler
                 state, report, maxDepth, maxPages);
             #endregion
 
-            Helper.Msg(report, Fj.Nm + "\r\n");
+            Helper.Msg(report, Texts.RoundDone + "\r\n");
 
             #endregion
 
@@ -436,7 +436,7 @@ namespace Tool.Handler
             int maxPages)
         {
             #region 收集超链接
-            Helper.Msg(report, Fj.Pk ?? "");
+            Helper.Msg(report, Texts.CollectLinks ?? "");
 
             var pageHyperLinks = new List<HyperLink>();
             if (Settings.Mode != CrawlMode.UrlList)
@@ -450,7 +450,7 @@ namespace Tool.Handler
                 });
             }
 
-            Helper.Msg(report, Fj.Xf ?? "");
+            Helper.Msg(report, Texts.GroupLinks ?? "");
 
             var urlDepths = pageHyperLinks
                 .GroupBy(
@@ -501,7 +501,7 @@ namespace Tool.Handler
                 (items, s, e) =>
                 {
                     Helper.Msg(report, string.Format("{0}：{1}~{2}/{3}",
-                        Ce.Mh, s, e, urlDepths.Count));
+                        ChildTexts.Making, s, e, urlDepths.Count));
                     foreach (var link in items)
                     {
                         var model = new CrawlObject
@@ -538,19 +538,19 @@ namespace Tool.Handler
                             }
                             else if (Settings.PageExtensions.Contains(ext))
                             {
-                                model.ContentType = Fj.Li;
+                                model.ContentType = Texts.HtmlType;
                                 model.FileCustomType = 01;
-                                model.FileExtensionName = Ku.Uk;
+                                model.FileExtensionName = FileExtension.Html;
                             }
                             else if (Settings.SheetExtensions.Contains(ext))
                             {
-                                model.ContentType = Wa.Rb;
+                                model.ContentType = ContentTypes.Css;
                                 model.FileCustomType = 02;
                                 model.FileExtensionName = ext.ToLower();
                             }
                             else if (Settings.FileExtensions.Contains(ext))
                             {
-                                model.ContentType = Fj.Kl;
+                                model.ContentType = Texts.BinaryType;
                                 model.FileCustomType = 03;
                                 model.FileExtensionName = ext.ToLower();
                             }
@@ -574,7 +574,7 @@ namespace Tool.Handler
             #region 写入子集
             var k = 1;
             Helper.Msg(report, string.Format(
-                "{0}{1}", Sn.Hw
+                "{0}{1}", WriteTexts.Writing
                 , state.Objects.Count), k++);
             var added = TempFiles
                 .Assign(
@@ -584,11 +584,11 @@ namespace Tool.Handler
             if (added.Count > 0)
             {
                 Helper.Msg(report, string.Format(
-                    "{0}{1}", Sn.Hw
+                    "{0}{1}", WriteTexts.Writing
                     , state.Objects.Count), k++);
                 batch.Added = added;
                 Helper.Msg(report, string.Format(
-                "{0}{1}", Sn.Hw
+                "{0}{1}", WriteTexts.Writing
                 , state.Objects.Count), k++);
 
                 foreach (
@@ -607,7 +607,7 @@ namespace Tool.Handler
             if (Settings.Mode == CrawlMode.Site)
             {
                 Helper.Msg(report, string.Format(
-                "{0}{1}", Sn.Hw
+                "{0}{1}", WriteTexts.Writing
                 , state.Objects.Count), k++);
                 var relations = new List<PageLink>();
                 lists
@@ -630,7 +630,7 @@ namespace Tool.Handler
 
                     });
                 Helper.Msg(report, string.Format(
-                "{0}{1}", Sn.Hw
+                "{0}{1}", WriteTexts.Writing
                 , state.Objects.Count), k++);
                 batch.Links = relations;
             }
@@ -640,7 +640,7 @@ namespace Tool.Handler
             if (lists.Count > 0)
             {
                 Helper.Msg(report, string.Format(
-                "{0}{1}", Sn.Hw
+                "{0}{1}", WriteTexts.Writing
                 , state.Objects.Count), k++);
 
                 lists.ForEach(p =>
@@ -649,7 +649,7 @@ namespace Tool.Handler
                 });
 
                 Helper.Msg(report, string.Format(
-                "{0}{1}", Sn.Hw
+                "{0}{1}", WriteTexts.Writing
                 , state.Objects.Count), k++);
                 batch.Processed = lists;
             }
@@ -788,7 +788,7 @@ namespace Tool.Handler
                     HttpStatusCode = 0,
                     Depth = depth,
                     FileCustomType = 01,
-                    FileExtensionName = Ku.Uk
+                    FileExtensionName = FileExtension.Html
                 };
                 Da.Insert(model);
 
@@ -829,7 +829,7 @@ namespace Tool.Handler
                     fileTypeModal?.FileType ?? FileTypeEnum.G;
                 if (fileType == FileTypeEnum.A)
                 {
-                    item.ContentType = Qk.Jg;
+                    item.ContentType = PageTypes.Html;
                     item.FileCustomType = 01;
                     item.ResUrl = response.ResponseUri?.ToString();
 
@@ -838,18 +838,18 @@ namespace Tool.Handler
                 }
                 else if (fileType == FileTypeEnum.D)
                 {
-                    item.ContentType = Wa.Rb;
+                    item.ContentType = ContentTypes.Css;
                     item.FileCustomType = 02;
                 }
                 else
                 {
                     if (response.ContentType
-                        .IsContains(Wa.Ty)
+                        .IsContains(ContentTypes.OctetStream)
                         || response.ContentType
-                        .IsContains(Wa.Pq)
+                        .IsContains(ContentTypes.Download)
                         )
                     {
-                        item.ContentType = Fj.Kl;
+                        item.ContentType = Texts.BinaryType;
                     }
                     else
                     {

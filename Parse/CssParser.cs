@@ -30,6 +30,6 @@ namespace Tool.Parse {
             }
         }
 
-        static readonly Regex RegCss = new Regex(Zz.Uj, Co.Sic);
+        static readonly Regex RegCss = new Regex(Patterns.CssComment, PatternOptions.CssComment);
     }
 }
